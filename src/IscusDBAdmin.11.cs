@@ -8,7 +8,6 @@ using System.Threading;
 using MILEDEX.Common;
 using MILEDEX.Database;
 using System.Xml.Serialization;
-using MILEDEX.Database.DBRecords;
 
 namespace MILEDEX.DatabaseAdminCe
 {
@@ -704,12 +703,13 @@ namespace MILEDEX.DatabaseAdminCe
                         CopyBackupIfOneCanBeFound();
                         break;
                     case REQUEST_TO_DELETE:
-                        // The existence check keeps a repeated delete request from doing anything
-                        // once the file has already gone.
+                        // The request is cleared once acted on, as backup and restore clear theirs,
+                        // so the database created or restored afterwards stays.
                         if (File.Exists(DATABASE_FULL_FILE_NAME))
                         {
                             File.Delete(DATABASE_FULL_FILE_NAME);
                         }
+                        SetBackupHandlingRequest(DBBackupRequest.none);
                         break;
                 }
             }

@@ -63,7 +63,7 @@ namespace MILEDEX.DatabaseAdminCe
                 UpdateMachine("no serial assigned", Machine_WashContainerCapacity, SqlDbType.Int, 99999);
                 UpdateMachine("no serial assigned", Machine_WashContainerRemainingVolume, SqlDbType.Int, 10);
 
-                UpdateMachine("no serial assigned", Machine_WasteContainerCapacity, SqlDbType.Int, 10);
+                UpdateMachine("no serial assigned", Machine_WasteContainerCapacity, SqlDbType.Int, 99999);
                 UpdateMachine("no serial assigned", Machine_WasteContainerRemainingVolume, SqlDbType.Int, 10);
 
                 // These durations are stored as tick counts, hence BigInt, since they exceed the
@@ -329,7 +329,7 @@ namespace MILEDEX.DatabaseAdminCe
                 const double MaxResponseGlucoseReagentComposite = 205000;
                 // A composite refers to its reagent type by name, so the reagent type must be
                 // added first.
-                AddReagentCompositeType("GlucoseReagentComposite", "GlucoseReagent", MinResponseGlucoseReagentComposite, MaxResponseGlucoseReagentComposite);
+                AddReagentCompositeType("GlucoseReagentComposite", "GlucoseReagent", (int)MinResponseGlucoseReagentComposite, (int)MaxResponseGlucoseReagentComposite);
                 // Each composite gets linearity data for the intervals its reagent type has.
                 // Glutamate and urea therefore have a Normal row only.
                 AddReagentCompositeTypeLinData(XYZPositionName_Normal, "GlucoseReagentComposite", 145);
@@ -337,32 +337,32 @@ namespace MILEDEX.DatabaseAdminCe
                 /////////////////////////////
                 const double MinResponseLactateReagentComposite = 47000;
                 const double MaxResponseLactateReagentComposite = 205000;
-                AddReagentCompositeType("LactateReagentComposite", "LactateReagent", MinResponseLactateReagentComposite, MaxResponseLactateReagentComposite);
+                AddReagentCompositeType("LactateReagentComposite", "LactateReagent", (int)MinResponseLactateReagentComposite, (int)MaxResponseLactateReagentComposite);
                 AddReagentCompositeTypeLinData(XYZPositionName_Normal, "LactateReagentComposite", 146);
                 AddReagentCompositeTypeLinData("PreClinical", "LactateReagentComposite", 142);
                 /////////////////////////////
                 const double MinResponsePyruvateReagentComposite = 47000;
                 const double MaxResponsePyruvateReagentComposite = 205000;
-                AddReagentCompositeType("PyruvateReagentComposite", "PyruvateReagent", MinResponsePyruvateReagentComposite, MaxResponsePyruvateReagentComposite);
+                AddReagentCompositeType("PyruvateReagentComposite", "PyruvateReagent", (int)MinResponsePyruvateReagentComposite, (int)MaxResponsePyruvateReagentComposite);
                 AddReagentCompositeTypeLinData(XYZPositionName_Normal, "PyruvateReagentComposite", 145);
                 AddReagentCompositeTypeLinData("PreClinical", "PyruvateReagentComposite", 130);
                 /////////////////////////////
                 const double MinResponseGlycerolReagentComposite = 47000;
                 const double MaxResponseGlycerolReagentComposite = 205000;
-                AddReagentCompositeType("GlycerolReagentComposite", "GlycerolReagent", MinResponseGlycerolReagentComposite, MaxResponseGlycerolReagentComposite);
+                AddReagentCompositeType("GlycerolReagentComposite", "GlycerolReagent", (int)MinResponseGlycerolReagentComposite, (int)MaxResponseGlycerolReagentComposite);
                 AddReagentCompositeTypeLinData(XYZPositionName_Normal, "GlycerolReagentComposite", 146);
                 AddReagentCompositeTypeLinData("PreClinical", "GlycerolReagentComposite", 135);
                 /////////////////////////////
                 const double MinResponseGlutamateReagentComposite = 27000;
                 const double MaxResponseGlutamateReagentComposite = 205000;
-                AddReagentCompositeType("GlutamateReagentComposite", "GlutamateReagent", MinResponseGlutamateReagentComposite, MaxResponseGlutamateReagentComposite);
+                AddReagentCompositeType("GlutamateReagentComposite", "GlutamateReagent", (int)MinResponseGlutamateReagentComposite, (int)MaxResponseGlutamateReagentComposite);
                 // Glutamate has no PreClinical composite row, which matches its reagent type
                 // having only Normal linearity data.
                 AddReagentCompositeTypeLinData(XYZPositionName_Normal, "GlutamateReagentComposite", 77);
                 /////////////////////////////
                 const double MinResponseUreaReagentComposite = 47000;
                 const double MaxResponseUreaReagentComposite = 205000;
-                AddReagentCompositeType("UreaReagentComposite", "UreaReagent", MinResponseUreaReagentComposite, MaxResponseUreaReagentComposite);
+                AddReagentCompositeType("UreaReagentComposite", "UreaReagent", (int)MinResponseUreaReagentComposite, (int)MaxResponseUreaReagentComposite);
                 AddReagentCompositeTypeLinData(XYZPositionName_Normal, "UreaReagentComposite", 145);
                 /////////////////////////////
                 //Product								3M Glucose + Lactate

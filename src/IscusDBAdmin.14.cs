@@ -6,7 +6,6 @@ using System.Data.SqlServerCe;
 using System.Text;
 using System.Security.Cryptography;
 using MILEDEX.Database;
-using MILEDEX.DBLib;
 
 namespace MILEDEX.DatabaseAdminCe
 {
@@ -937,14 +936,6 @@ namespace MILEDEX.DatabaseAdminCe
 			}
 		}
 		
-		private enum DBBackupRequest
-		{
-			none = 0,
-			backup = 1,
-			restore = 2,
-			delete = 3
-		}
-	
 		//---------------------------------------------------------
 		// Help class to store information about points
 		// during recording copy/clear old recordings

@@ -1,13 +1,6 @@
-using OSAccess;
 using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using MILEDEX.Database;
-using DBLib_Iscus;
-using CommonClasses.DataTransferObjects;
-using CommonClasses.DataTransferObjects.Iscus;
-using CommonClasses.DataTransferObjects.Response;
-using CommonClasses.DataTransferObjects.Messaging;
-using CommonClasses.Events;
 using System.Data.Common;
 
 namespace MILEDEX.DatabaseAdminCe
@@ -23,13 +16,6 @@ namespace MILEDEX.DatabaseAdminCe
     public partial class IscusDBAdmin : IDatabaseAdminCe
     {
         #region Local enums
-
-        enum PositionToUpdate
-        {
-            ptuCalibrator,
-            ptuReagent,
-            ptuClear
-        }
 
         internal enum MachineBottlePositions
         {

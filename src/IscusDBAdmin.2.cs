@@ -1,16 +1,13 @@
 using System;
 using System.Data;
 using System.Threading;
-using MILEDEX.Common.Xml;
 using Microsoft.Win32;
-using MILEDEX.Common.Utils;
 using System.Data.SqlTypes;
 using System.Data.SqlClient;
 using System.Data.SqlServerCe;
 
 
 using MILEDEX.Common;
-using MILEDEX.Common.Code;
 
 using MILEDEX.Database;
 
@@ -181,8 +178,7 @@ namespace MILEDEX.DatabaseAdminCe
         }
 
         /// <summary>
-        /// Unwinds every outstanding open hold and closes and disposes the physical connection at
-        /// once. It returns how many holds were released. With lockIt true, later OpenConnection
+        /// Unwinds every outstanding open hold and closes the physical connection at once. It returns how many holds were released. With lockIt true, later OpenConnection
         /// calls block until UnlockDatabase is called.
         /// </summary>
         public int TotalCloseConnection(bool lockIt)
@@ -201,10 +197,9 @@ namespace MILEDEX.DatabaseAdminCe
                     count++;
                     CloseConnection();
                 }
-                // The connection is disposed but the field keeps the object, and OpenConnection
-                // only recreates it when the field is null.
+                // The connection is closed, not disposed, so the next OpenConnection opens the
+                // same object again.
                 mainConnection.Close();
-                mainConnection.Dispose();
                 dbConnectionIsOpen = false;
                 return count;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlServerCe;
 using MILEDEX.Database;
-using DbLib;
 using System.Threading;
 namespace MILEDEX.DatabaseAdminCe
 {

@@ -4,15 +4,8 @@ using System.Data.Common;
 using System.Data.SqlServerCe;
 using System.Text;
 
-using DBLib;
-using OSAccess;
 
-using Csla.Data; // Source is COmmon_Iscus.
-using Csla.Configuration;  // Source is COmmon_Iscus.
 
-using MILEDEX.MiledexDateTimeHelper;
-using MILEDEX.TableColumns.Tables;
-using MILEDEX.TableColumns.Columns;
 using MILEDEX.Database;
 
 namespace MILEDEX.DatabaseAdminCe
@@ -375,10 +368,11 @@ namespace MILEDEX.DatabaseAdminCe
         /// Returns 0 when no row matches, because ExecuteScalar gives null and the cast throws. It
         /// also returns 0 when the stored value is not a double or the query fails. A real
         /// detection limit of 0 is therefore indistinguishable from a missing one. The connection
-        /// is not opened here but is closed on exit, so the caller must open it first.
+        /// is opened here and closed on exit.
         /// </summary>
         public double GetDetectionLimit(string reagentTypeName, string li)
         {
+            this.OpenConnection();
             try
             {
                 using (SqlCeCommand command = this.mainConnection.CreateCommand())
@@ -632,7 +626,7 @@ namespace MILEDEX.DatabaseAdminCe
         {
             switch (calibratorType)
             {
-                case (uint)CALIBRATOR_TYPE_INT.CONST_significant_calibrator_1:                    
+                case (uint)CalibratorType.One:                    
                     UpdateCalibratorConcentration(PRODUCTION_TEST_MAJOR_Glucose, 5.55);
                     UpdateCalibratorConcentration(@"Lactate", 2.5);
                     UpdateCalibratorConcentration(@"Pyruvate", CALIBRATOR_PYRUVATE_CONCENTRATION);
@@ -643,7 +637,7 @@ namespace MILEDEX.DatabaseAdminCe
                     UpdateCalibratorConcentration(@"Urea", 13.3);
                     break;
                 
-                case (uint)CALIBRATOR_TYPE_INT.CONST_significant_Calibrator_2:
+                case (uint)CalibratorType.Two:
                     UpdateCalibratorConcentration(PRODUCTION_TEST_MAJOR_Glucose, 5.55);
                     UpdateCalibratorConcentration(@"Lactate", 2.5);
                     UpdateCalibratorConcentration(@"Pyruvate", CALIBRATOR2_PYRUVATE_CONCENTRATION);

@@ -3,8 +3,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlServerCe;
 
-using MILEDEX.Common.Utilities;
-using MILEDEX.Common.Diagnostics;
 using MILEDEX.Database;
 using MILEDEX.Common;
 
@@ -27,7 +25,7 @@ namespace MILEDEX.DatabaseAdminCe
                     "\t{4} int NOT NULL " +
                 ")",
                 TABLENAME_ReagentCompositeType,
-                ReagentCompositeType_ReagentCompositeTypeName,
+                ReagentCompositeType_Name,
                 ReagentCompositeType_ReagentType,
                 ReagentCompositeType_Capacity,
                 ReagentCompositeType_StepsAfterSensor);
@@ -50,7 +48,7 @@ namespace MILEDEX.DatabaseAdminCe
                     // positional.
                     command.CommandText = ConstructInsertInto(
                         TABLENAME_ReagentCompositeType,
-                        ReagentCompositeType_ReagentCompositeTypeName,
+                        ReagentCompositeType_Name,
                         ReagentCompositeType_ReagentType,
                         ReagentCompositeType_Capacity,
                         ReagentCompositeType_StepsAfterSensor);
@@ -489,18 +487,18 @@ namespace MILEDEX.DatabaseAdminCe
         {
             SqlCeCommand command = mainConnection.CreateCommand();
             // The format arguments are indexed, so only {0}, {1}, {3}, {5} and {6} appear in the
-            // SQL. ADMISSION_Name and Recording_CatheterLocation are passed but never used.
+            // SQL. The empty string at {2} and Recording_CatheterLocation are passed but never used.
             // Recordings are matched to a patient through the admission they belong to.
             command.CommandText = string.Format(
                 "SELECT {0}.* FROM {0} INNER JOIN {1} ON {0}.{3} = {1}.{5} " +
                 "WHERE {1}.{6} = ?",
                 TABLENAME_Recording,
                 TABLENAME_Admission,
-                ADMISSION_Name,
+                string.Empty,
                 Recording_Admission,
                 Recording_CatheterLocation,
                 Admission_ID,
-                Admission_Patient);
+                Admission_Patient_nullable);
             // SQL Server Compact binds '?' placeholders by position, so parameter order must match
             // the order of the placeholders. The parameter names here serve only as labels.
             command.Parameters.Add(
@@ -554,7 +552,7 @@ namespace MILEDEX.DatabaseAdminCe
                 ServiceCompositeType_CompositeType,
                 ServiceCompositeType_TypeExtra1_nullable,
                 ServiceCompositeType_TypeExtra2_nullable,
-                ServiceCompositeType_Capacity);
+                ServiceCompositeType_Capacity_nullable);
         }
 
         /// <summary>
@@ -590,7 +588,7 @@ namespace MILEDEX.DatabaseAdminCe
                         ServiceCompositeType_CompositeType,
                         ServiceCompositeType_TypeExtra1_nullable,
                         ServiceCompositeType_TypeExtra2_nullable,
-                        ServiceCompositeType_Capacity);
+                        ServiceCompositeType_Capacity_nullable);
 
                     command.Parameters.Add(
                         "pName", SqlDbType.NVarChar, NVARCHAR_DEFAULT_SIZE)
@@ -664,11 +662,11 @@ namespace MILEDEX.DatabaseAdminCe
                     "\t{5} int NULL " +
                 ")",
                 TABLENAME_SynthesizedSolution,
-                TABLENAME_SynthesizedSolution_RackType,
-                TABLENAME_SynthesizedSolution_IndividualCode,
-                TABLENAME_SynthesizedSolution_ExpireDate,
-                TABLENAME_SynthesizedSolution_CalibratorType,
-                TABLENAME_SynthesizedSolution_RemainingVolume);
+                SynthesizedSolution_RackType,
+                SynthesizedSolution_IndividualCode,
+                SynthesizedSolution_ExpireDate,
+                SynthesizedSolution_CalibratorType,
+                SynthesizedSolution_RemainingVolume);
         }
 
         /// <summary>
@@ -690,11 +688,11 @@ namespace MILEDEX.DatabaseAdminCe
                 {
                     command.CommandText = ConstructInsertInto(
                         TABLENAME_SynthesizedSolution,
-                        TABLENAME_SynthesizedSolution_RackType,
-                        TABLENAME_SynthesizedSolution_IndividualCode,
-                        TABLENAME_SynthesizedSolution_ExpireDate,
-                        TABLENAME_SynthesizedSolution_CalibratorType,
-                        TABLENAME_SynthesizedSolution_RemainingVolume);
+                        SynthesizedSolution_RackType,
+                        SynthesizedSolution_IndividualCode,
+                        SynthesizedSolution_ExpireDate,
+                        SynthesizedSolution_CalibratorType,
+                        SynthesizedSolution_RemainingVolume);
 
                     command.Parameters.Add(
                         "pRackType", SqlDbType.Int)
@@ -739,11 +737,11 @@ namespace MILEDEX.DatabaseAdminCe
                         "UPDATE {0} SET {1} = ? WHERE {2} = ? " +
                         "AND {3} = ? AND {4} = ? AND {5} = ?",
                         TABLENAME_SynthesizedSolution,
-                        TABLENAME_SynthesizedSolution_RemainingVolume,
-                        TABLENAME_SynthesizedSolution_RackType,
-                        TABLENAME_SynthesizedSolution_IndividualCode,
-                        TABLENAME_SynthesizedSolution_ExpireDate,
-                        TABLENAME_SynthesizedSolution_CalibratorType);
+                        SynthesizedSolution_RemainingVolume,
+                        SynthesizedSolution_RackType,
+                        SynthesizedSolution_IndividualCode,
+                        SynthesizedSolution_ExpireDate,
+                        SynthesizedSolution_CalibratorType);
                     // This is first because it binds to the SET placeholder. Its name has no
                     // effect on binding.
                     command.Parameters.Add(
@@ -793,12 +791,12 @@ namespace MILEDEX.DatabaseAdminCe
                     command.CommandText = String.Format(
                     "SELECT {0} FROM {1} WHERE {2} = ? " +
                     "AND {3} = ? AND {4} = ? AND {5} = ?",
-                    TABLENAME_SynthesizedSolution_RemainingVolume,
+                    SynthesizedSolution_RemainingVolume,
                     TABLENAME_SynthesizedSolution,
-                    TABLENAME_SynthesizedSolution_RackType,
-                    TABLENAME_SynthesizedSolution_IndividualCode,
-                    TABLENAME_SynthesizedSolution_ExpireDate,
-                    TABLENAME_SynthesizedSolution_CalibratorType);
+                    SynthesizedSolution_RackType,
+                    SynthesizedSolution_IndividualCode,
+                    SynthesizedSolution_ExpireDate,
+                    SynthesizedSolution_CalibratorType);
 
                     command.Parameters.Add(
                         "pRackType", SqlDbType.Int)

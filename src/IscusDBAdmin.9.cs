@@ -6,7 +6,6 @@ using System.Data.SqlServerCe;
 #region using custom libraries
 using MILEDEX.Database;
 using MILEDEX.OSAccess;
-using MILEDEX.Common.Exceptions;
 #endregion
 
 namespace MILEDEX.DatabaseAdminCe

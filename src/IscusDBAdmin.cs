@@ -1,6 +1,5 @@
 using System;
 
-using DatabaseLibCe;
 using System.Data.SqlServerCe;
 
 using MILEDEX.Database;

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MILEDEX.DatabaseAdminCe.Tests
+{
+    /// <summary>
+    /// The calling control program's side: the device folders, the start of the database and a
+    /// person who answers the dialogs.
+    /// </summary>
+    public abstract class Device : IDisposable
+    {
+        protected const string Nand = "/NAND Store/MCU";
+        protected const string Sd = "/SDMEM/BACKUP";
+        protected const string Db = Nand + "/IscusDB.sdf";
+        protected const string Bak = Nand + "/IscusDB.bak";
+        protected const string Quarantine = Nand + "/IscusDB.000";
+        protected const string Handling = Nand + "/DBBackupHandling.txt";
+        protected const string Serial = "no serial assigned";
+
+        protected static IscusDBAdmin Admin
+        {
+            get { return IscusDBAdmin.GetUniqueInstance(); }
+        }
+
+        /// <summary>
+        /// What the dialogs said, caption and text, in the order they appeared.
+        /// </summary>
+        protected readonly List<string> Dialogs = new List<string>();
+
+        protected Device()
+        {
+            Close();
+            foreach (string folder in new[] { Nand, Sd })
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+                Directory.CreateDirectory(folder);
+            }
+        }
+
+        public void Dispose()
+        {
+            Close();
+        }
+
+        private static void Close()
+        {
+            try
+            {
+                Admin.TotalCloseConnection(false);
+            }
+            catch (NullReferenceException)
+            {
+                // No connection was made yet in this process.
+            }
+        }
+
+        /// <summary>
+        /// InitiateDatabase, with the person choosing the hardware of a new database and
+        /// answering each message box with the button that answer gives for its caption and text.
+        /// </summary>
+        protected bool Start(bool forscus = false, Func<string, string> answer = null)
+        {
+            bool started = false;
+            Answering(() => started = Admin.InitiateDatabase(), form =>
+            {
+                FormSelectDBType select = form as FormSelectDBType;
+                if (select != null)
+                {
+                    select.rbtnFORSCUS.Checked = forscus;
+                    return "OK";
+                }
+                return answer == null ? "OK" : answer(Describe(form));
+            });
+            // The start hands the backup copy to a thread of its own; it is done when the
+            // quarantine copy has gone.
+            for (int i = 0; i < 100 && File.Exists(Quarantine); i++)
+            {
+                Thread.Sleep(50);
+            }
+            return started;
+        }
+
+        /// <summary>
+        /// Runs the call while a timer on this thread looks for open dialogs, notes each and
+        /// clicks the button that answer names.
+        /// </summary>
+        protected void Answering(Action call, Func<Form, string> answer)
+        {
+            HashSet<Form> handled = new HashSet<Form>();
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (form.Visible && handled.Add(form))
+                        {
+                            Dialogs.Add(Describe(form));
+                            string button = answer(form);
+                            form.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+                        }
+                    }
+                };
+                timer.Start();
+                call();
+            }
+        }
+
+        private static string Describe(Form form)
+        {
+            System.Reflection.FieldInfo text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            string message = text != null ? (string)text.GetValue(form) : string.Join(" ", form.Controls.OfType<Label>().Select(l => l.Text));
+            return form.Text + ": " + message;
+        }
+    }
+}
