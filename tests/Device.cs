@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -115,6 +116,61 @@ namespace MILEDEX.DatabaseAdminCe.Tests
                 timer.Start();
                 call();
             }
+        }
+
+        /// <summary>
+        /// The rows of a reader the library returns, read with the connection open, as its
+        /// comments ask.
+        /// </summary>
+        protected static List<Dictionary<string, object>> Rows(Func<IDataReader> query)
+        {
+            Admin.OpenConnection();
+            try
+            {
+                using (IDataReader reader = query())
+                {
+                    List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
+                    while (reader.Read())
+                    {
+                        Dictionary<string, object> row = new Dictionary<string, object>();
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            row[reader.GetName(i)] = reader.GetValue(i);
+                        }
+                        rows.Add(row);
+                    }
+                    return rows;
+                }
+            }
+            finally
+            {
+                Admin.CloseConnection();
+            }
+        }
+
+        protected static List<Dictionary<string, object>> Table(string table)
+        {
+            return Rows(() => Admin.GetTable(table));
+        }
+
+        protected static readonly DateTime T0 = new DateTime(2026, 1, 10, 8, 0, 0);
+
+        /// <summary>
+        /// A curve of count points, one every 500 ms, whose value is a fiftieth of its time.
+        /// </summary>
+        protected static uint[] Times(int count)
+        {
+            return Enumerable.Range(0, count).Select(i => (uint)(i * 500)).ToArray();
+        }
+
+        protected static uint[] Points(int count)
+        {
+            return Enumerable.Range(0, count).Select(i => (uint)(i * 10)).ToArray();
+        }
+
+        protected static List<Dictionary<string, object>> Where(string table, string column, object value)
+        {
+            return Rows(() => Admin.GetTable(table, column, value is string ? SqlDbType.NVarChar : SqlDbType.Int, 50, value));
         }
 
         private static string Describe(Form form)

@@ -14,27 +14,6 @@ namespace MILEDEX.DatabaseAdminCe.Tests
     {
         private const string SelectHardware = "New database: Which hardware is the new database for?";
 
-        private static int Count(string table)
-        {
-            Admin.OpenConnection();
-            try
-            {
-                using (IDataReader reader = Admin.GetTable(table))
-                {
-                    int rows = 0;
-                    while (reader.Read())
-                    {
-                        rows++;
-                    }
-                    return rows;
-                }
-            }
-            finally
-            {
-                Admin.CloseConnection();
-            }
-        }
-
         /// <summary>
         /// Takes the database file back to revision 7, before the IscusDelta columns.
         /// </summary>
@@ -71,8 +50,8 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Assert.Equal("1132500", Admin.GetMachineParameter(Serial, "HatchTriggerPos"));
             Assert.True(Admin.GetXYZPositionFromName("VialLock") >= 0);
             Assert.Throws<NullReferenceException>(() => Admin.GetXYZPositionFromName("ReagentAnalysis"));
-            Assert.Equal(4, Count("RackHolder"));
-            Assert.Equal(6, Count("BottlePosition"));
+            Assert.Equal(4, Table("RackHolder").Count);
+            Assert.Equal(6, Table("BottlePosition").Count);
         }
 
         [Fact]
@@ -83,8 +62,8 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Assert.Equal("2", Admin.GetMachineParameter(Serial, "Hardware"));
             Assert.Equal("8", Admin.GetMachineParameter(Serial, "DBRevision"));
             Assert.True(Admin.GetXYZPositionFromName("Vial 16 FORSCUS") >= 0);
-            Assert.Equal(4, Count("RackHolder"));
-            Assert.Equal(8, Count("BottlePosition"));
+            Assert.Equal(4, Table("RackHolder").Count);
+            Assert.Equal(8, Table("BottlePosition").Count);
         }
 
         [Fact]
@@ -97,7 +76,7 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Assert.Equal("8", Admin.GetMachineParameter(Serial, "DBRevision"));
             Assert.Equal("170000", Admin.GetMachineParameter(Serial, "SensorOffsetETH"));
             Admin.AddAutoControlSample(0, "Glucose", DateTime.Now, 5.2, 1, 2, 1, 0, 0, 0, 0, 0, null, null, "AutoControlMedium", 1);
-            Assert.Equal(1, Count("ControlSample"));
+            Assert.Single(Table("ControlSample"));
         }
 
         [Fact]
@@ -120,7 +99,7 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Assert.Equal(39, tables.Count);
             foreach (string table in tables)
             {
-                Assert.Equal(0, Count(table));
+                Assert.Empty(Table(table));
             }
             Admin.AddLinearityInterval("Normal");
             Assert.Throws<SqlCeException>(() => Admin.AddLinearityInterval("Normal"));
