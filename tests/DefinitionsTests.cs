@@ -82,6 +82,16 @@ namespace MILEDEX.DatabaseAdminCe.Tests
         }
 
         [Fact]
+        public void FailedLactateLimitGoesToTheServiceLog()
+        {
+            Admin.TotalCloseConnection(false);
+            Admin.SetLactateCalibratorResponseUpperLimit(1.5);
+            Assert.StartsWith(DateTime.Now.ToString("yyyy-MM-dd"), File.ReadAllText(Nand + "/ServiceLog.txt"));
+            Assert.Contains(" Error: ", File.ReadAllText(Nand + "/ServiceLog.txt"));
+            Assert.Equal(1.28, Constraint("Calibrator1", "LactateReagent", "Normal", "ResponseLimitMax"));
+        }
+
+        [Fact]
         public void SettingsFileSetsTheControlConcentrations()
         {
             string file = Path.Combine(Path.GetTempPath(), "controls.ini");
