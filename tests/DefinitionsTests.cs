@@ -128,11 +128,14 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Admin.UpdateDetectionLimit("TestReagent", "Wide", 0.3);
             Assert.Equal(0.3, Admin.GetDetectionLimit("TestReagent", "Wide"));
             Assert.Equal(0, Admin.GetDetectionLimit("TestReagent", "Narrow"));
-            Admin.UpdateReagentCapacity("TestReagent", 50);
-            Admin.SetGlucoseDelay(99);
-            Assert.Equal(99u, Admin.GetGlucoseDelay());
+            // Each call closes what it opened, so the open count stays in step.
+            Admin.OpenConnection();
+            Assert.Equal(1, Admin.TotalCloseConnection(false));
             Opened(() =>
             {
+                Admin.UpdateReagentCapacity("TestReagent", 50);
+                Admin.SetGlucoseDelay(99);
+                Assert.Equal(99u, Admin.GetGlucoseDelay());
                 Admin.UpdateReagentType("TestReagent", true);
                 Admin.UpdateInitialBlankMin("TestReagent");
                 Admin.UpdateInitialBlankMax("TestReagent", 30);

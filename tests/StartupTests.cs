@@ -48,6 +48,7 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Assert.Equal("1", Admin.GetMachineParameter(Serial, "Hardware"));
             Assert.Equal("8", Admin.GetMachineParameter(Serial, "DBRevision"));
             Assert.Equal("1132500", Admin.GetMachineParameter(Serial, "HatchTriggerPos"));
+            Assert.Equal("99999", Admin.GetMachineParameter(Serial, "WasteContainerCapacity"));
             Assert.True(Admin.GetXYZPositionFromName("VialLock") >= 0);
             Assert.Throws<NullReferenceException>(() => Admin.GetXYZPositionFromName("ReagentAnalysis"));
             Assert.Equal(4, Table("RackHolder").Count);

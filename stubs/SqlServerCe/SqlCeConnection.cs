@@ -14,6 +14,7 @@ namespace System.Data.SqlServerCe
     public sealed class SqlCeConnection : IDisposable
     {
         internal readonly SqliteConnection Inner;
+        private bool disposed;
 
         public SqlCeConnection(string connectionString)
         {
@@ -32,6 +33,10 @@ namespace System.Data.SqlServerCe
 
         public void Open()
         {
+            if (disposed)
+            {
+                throw new ObjectDisposedException("SqlCeConnection");
+            }
             SqlCeException.Run(() => { Inner.Open(); return 0; });
         }
 
@@ -43,6 +48,7 @@ namespace System.Data.SqlServerCe
         public void Dispose()
         {
             Inner.Dispose();
+            disposed = true;
         }
 
         public SqlCeCommand CreateCommand()
