@@ -1,7 +1,9 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace MILEDEX.DatabaseAdminCe.Tests
@@ -96,7 +98,17 @@ namespace MILEDEX.DatabaseAdminCe.Tests
         {
             string file = Path.Combine(Path.GetTempPath(), "controls.ini");
             File.WriteAllText(file, "[Low]\nGlucose=2.5\nLactate = 1.5\n\n[Normal]\nGlucose=6\nPyruvate=300.5\n[Elevated]\nUrea=20\n");
-            Admin.InitiateCalibratorResponses(file);
+            // The file's decimal point is read the same in a culture that writes a comma.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("sv-SE");
+            try
+            {
+                Admin.InitiateCalibratorResponses(file);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal(2.5 * 0.7, Admin.GetCalibratorResponseConstraintMin("AutoControlLow", "Glucose", "Normal"), 10);
             Assert.Equal(1.5 * 1.3, Admin.GetCalibratorResponseConstraintMax("AutoControlLow", "Lactate", "PreClinical"), 10);
             Assert.Equal(300.5 * 1.2, Admin.GetCalibratorResponseConstraintMax("AutoControlMedium", "Pyruvate", "Normal"), 10);

@@ -181,6 +181,13 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Assert.True(Start());
             Assert.Equal("Al", Admin.GetSingle("Patient", "LastName", "PatientID", SqlDbType.NVarChar, 50, "P3"));
             Assert.Null(Admin.GetSingle("Patient", "LastName", "PatientID", SqlDbType.NVarChar, 50, "P4"));
+
+            // A missing database is taken from the backup without a request, and no new one is made.
+            Admin.TotalCloseConnection(false);
+            File.Delete(Db);
+            Assert.True(Start());
+            Assert.Single(Dialogs);
+            Assert.Equal("Al", Admin.GetSingle("Patient", "LastName", "PatientID", SqlDbType.NVarChar, 50, "P3"));
         }
 
         [Fact]
