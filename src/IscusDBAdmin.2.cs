@@ -178,7 +178,8 @@ namespace MILEDEX.DatabaseAdminCe
         }
 
         /// <summary>
-        /// Unwinds every outstanding open hold and closes the physical connection at once. It returns how many holds were released. With lockIt true, later OpenConnection
+        /// Unwinds every outstanding open hold and closes the physical connection at once. It
+        /// returns how many holds were released. With lockIt true, later OpenConnection
         /// calls block until UnlockDatabase is called.
         /// </summary>
         public int TotalCloseConnection(bool lockIt)

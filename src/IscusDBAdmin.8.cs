@@ -487,7 +487,7 @@ namespace MILEDEX.DatabaseAdminCe
         {
             SqlCeCommand command = mainConnection.CreateCommand();
             // The format arguments are indexed, so only {0}, {1}, {3}, {5} and {6} appear in the
-            // SQL. The empty string at {2} and Recording_CatheterLocation are passed but never used.
+            // SQL. The empty string at {2} and Recording_CatheterLocation are passed but unused.
             // Recordings are matched to a patient through the admission they belong to.
             command.CommandText = string.Format(
                 "SELECT {0}.* FROM {0} INNER JOIN {1} ON {0}.{3} = {1}.{5} " +

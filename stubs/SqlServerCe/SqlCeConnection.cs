@@ -113,7 +113,8 @@ namespace System.Data.SqlServerCe
         }
 
         /// <summary>
-        /// Rebuilds the file from the rows SQLite can still read.
+        /// Rebuilds the file with SQLite's VACUUM; a file SQLite cannot read through raises
+        /// SqlCeException.
         /// </summary>
         public void Repair(string connectionString, RepairOption options)
         {
