@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -151,6 +152,25 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             finally
             {
                 Admin.CloseConnection();
+            }
+        }
+
+        /// <summary>
+        /// Runs SQL on the database file itself, with the library's connection closed, as a
+        /// service tool would.
+        /// </summary>
+        protected static void OnFile(params string[] statements)
+        {
+            Admin.TotalCloseConnection(false);
+            using (SqlCeConnection connection = new SqlCeConnection(@"Data Source = \NAND Store\MCU\IscusDB.sdf"))
+            using (SqlCeCommand command = connection.CreateCommand())
+            {
+                connection.Open();
+                foreach (string sql in statements)
+                {
+                    command.CommandText = sql;
+                    command.ExecuteNonQuery();
+                }
             }
         }
 

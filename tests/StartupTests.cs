@@ -19,20 +19,10 @@ namespace MILEDEX.DatabaseAdminCe.Tests
         /// </summary>
         private static void MakeRevision7()
         {
-            Admin.TotalCloseConnection(false);
-            using (SqlCeConnection connection = new SqlCeConnection(@"Data Source = \NAND Store\MCU\IscusDB.sdf"))
-            using (SqlCeCommand command = connection.CreateCommand())
-            {
-                connection.Open();
-                foreach (string sql in new[] { "ALTER TABLE ControlSample DROP COLUMN AutoControl", "ALTER TABLE ControlSample DROP COLUMN CalibratorType",
-                    "ALTER TABLE ControlSample DROP COLUMN AutoControlResult", "ALTER TABLE Machine DROP COLUMN SensorOffsetETH",
-                    "ALTER TABLE Machine DROP COLUMN SensorOffsetChromacol", "ALTER TABLE Machine DROP COLUMN RemoteDataClientExportProtocol",
-                    "UPDATE Machine SET DBRevision = 7" })
-                {
-                    command.CommandText = sql;
-                    command.ExecuteNonQuery();
-                }
-            }
+            OnFile("ALTER TABLE ControlSample DROP COLUMN AutoControl", "ALTER TABLE ControlSample DROP COLUMN CalibratorType",
+                "ALTER TABLE ControlSample DROP COLUMN AutoControlResult", "ALTER TABLE Machine DROP COLUMN SensorOffsetETH",
+                "ALTER TABLE Machine DROP COLUMN SensorOffsetChromacol", "ALTER TABLE Machine DROP COLUMN RemoteDataClientExportProtocol",
+                "UPDATE Machine SET DBRevision = 7");
         }
 
         private static void Request(string request)

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -144,14 +143,7 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Assert.EndsWith(" Analyte", progress.Last());
 
             // A new transmit starts afresh; a table missing from the file ends it with an error.
-            Admin.TotalCloseConnection(false);
-            using (SqlCeConnection connection = new SqlCeConnection(@"Data Source = \NAND Store\MCU\IscusDB.sdf"))
-            using (SqlCeCommand command = connection.CreateCommand())
-            {
-                connection.Open();
-                command.CommandText = "DROP TABLE Patient";
-                command.ExecuteNonQuery();
-            }
+            OnFile("DROP TABLE Patient");
             documents.Clear();
             Transmit();
             Assert.Null(documents.Last().Item1);
