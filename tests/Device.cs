@@ -83,11 +83,15 @@ namespace MILEDEX.DatabaseAdminCe.Tests
                 }
                 return answer == null ? "OK" : answer(Describe(form));
             });
-            // The start hands the backup copy to a thread of its own; it is done when the
-            // quarantine copy has gone.
-            for (int i = 0; i < 100 && File.Exists(Quarantine); i++)
+            // The start hands the backup copy to a thread of its own; it is done a moment after
+            // the quarantine copy has gone.
+            if (File.Exists(Quarantine))
             {
-                Thread.Sleep(50);
+                for (int i = 0; i < 100 && File.Exists(Quarantine); i++)
+                {
+                    Thread.Sleep(50);
+                }
+                Thread.Sleep(100);
             }
             return started;
         }
