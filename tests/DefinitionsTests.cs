@@ -307,7 +307,7 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Assert.Empty(Rows(() => Admin.GetProductionTests("SN-2")));
 
             var cases = Rows(() => Admin.GetProductionTestCases(test));
-            Assert.Equal(new object[] { "Leak", "Leak", "StrayLight" }, cases.Select(r => r["#0"]));
+            Assert.Equal(new object[] { "Leak", "Leak", "StrayLight" }, cases.Select(r => r["Name"]));
             Assert.Equal(new object[] { "Leak 1", "Leak 1", "Water" }, cases.Select(r => r["#1"]));
             Assert.Equal(new object[] { false, false, false }, cases.Select(r => r["Success"]));
             Assert.Equal(new object[] { DBNull.Value, true, false }, cases.Select(r => r["PostAnalysisOK"]));

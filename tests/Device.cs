@@ -140,12 +140,10 @@ namespace MILEDEX.DatabaseAdminCe.Tests
                         Dictionary<string, object> row = new Dictionary<string, object>();
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            // A name that two joined tables share keeps its first column; every
-                            // column is also there by position, as "#0", "#1" and so on.
-                            if (!row.ContainsKey(reader.GetName(i)))
-                            {
-                                row[reader.GetName(i)] = reader.GetValue(i);
-                            }
+                            // Read by name, as the control program reads: a name that two
+                            // joined tables share gives the first column. Every column is also
+                            // there by position, as "#0", "#1" and so on.
+                            row[reader.GetName(i)] = reader[reader.GetName(i)];
                             row["#" + i] = reader.GetValue(i);
                         }
                         rows.Add(row);

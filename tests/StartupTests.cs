@@ -97,6 +97,23 @@ namespace MILEDEX.DatabaseAdminCe.Tests
         }
 
         [Fact]
+        public void DamagedIndexIsRepairedOnce()
+        {
+            Start();
+            Admin.AddPatient("P1", "Anna", "Berg");
+            // The index misses P2, added while it was declared on another column.
+            const string Index = "UPDATE sqlite_master SET sql = replace(sql, '({0})', '({1})') WHERE name = 'UQ_Patient_PatientID'";
+            OnFile("PRAGMA writable_schema = ON", string.Format(Index, "PatientID", "FirstName"));
+            Admin.AddPatient("P2", "Bo", "Ek");
+            OnFile("PRAGMA writable_schema = ON", string.Format(Index, "FirstName", "PatientID"));
+
+            Assert.True(Start());
+            Assert.True(Start());
+            Assert.Single(File.ReadAllLines(Nand + "/ServiceLog.txt"), line => line.EndsWith("Database Corrupted. Repairing"));
+            Assert.Equal("Ek", Admin.GetSingle("Patient", "LastName", "PatientID", SqlDbType.NVarChar, 50, "P2"));
+        }
+
+        [Fact]
         public void CorruptDatabaseIsReportedAndRestoredFromTheBackup()
         {
             Start();

@@ -106,6 +106,9 @@ namespace System.Data.SqlServerCe
             // The trigger of the identity has moved the new row one below its rowid.
             sql = Regex.Replace(sql, @"@@IDENTITY", "(last_insert_rowid() - 1)", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bDEFAULT\s+NEWID\s*\(\s*\)", "DEFAULT (randomblob(16))", RegexOptions.IgnoreCase);
+            // The text columns that CREATE TABLE and ALTER TABLE make compare without regard to
+            // case, as SQL Server Compact's do.
+            sql = Regex.Replace(sql, @"\bnvarchar\s*\(\s*\d+\s*\)", "$0 COLLATE NOCASE", RegexOptions.IgnoreCase);
             // UPDATE t SET t.column = ...: SQLite takes no table name in the SET list.
             Match update = Regex.Match(sql, @"^\s*UPDATE\s+(\w+)\s+SET\b(.*?)(\bWHERE\b|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (update.Success)

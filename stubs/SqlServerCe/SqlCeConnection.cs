@@ -113,11 +113,12 @@ namespace System.Data.SqlServerCe
         }
 
         /// <summary>
-        /// Rebuilds the file with SQLite's VACUUM; a file SQLite cannot read through raises
-        /// SqlCeException.
+        /// Rebuilds every index from its table with SQLite's REINDEX, then the file with VACUUM; a
+        /// file SQLite cannot read through raises SqlCeException.
         /// </summary>
         public void Repair(string connectionString, RepairOption options)
         {
+            Execute("REINDEX", false);
             Execute("VACUUM", false);
         }
 

@@ -76,8 +76,27 @@ namespace System.Data.SqlServerCe
         public int GetInt32(int i) { return (int)GetValue(i); }
         public string GetString(int i) { return (string)GetValue(i); }
         public bool IsDBNull(int i) { return GetValue(i) is DBNull; }
-        public string GetName(int i) { return inner.GetName(i); }
-        public int GetOrdinal(string name) { return inner.GetOrdinal(name); }
+        /// <summary>
+        /// The column's own name: SQLite tells apart columns of the same name from joined tables
+        /// as "Name:1", SQL Server Compact names each as its table does.
+        /// </summary>
+        public string GetName(int i) { return Regex.Replace(inner.GetName(i), @":\d+$", ""); }
+
+        /// <summary>
+        /// The first column of that name, whatever its case.
+        /// </summary>
+        public int GetOrdinal(string name)
+        {
+            for (int i = 0; i < FieldCount; i++)
+            {
+                if (string.Equals(GetName(i), name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return i;
+                }
+            }
+            throw new IndexOutOfRangeException(name);
+        }
+
         public string GetDataTypeName(int i) { return inner.GetDataTypeName(i); }
         public Type GetFieldType(int i) { return GetValue(i).GetType(); }
         public bool GetBoolean(int i) { return (bool)GetValue(i); }
