@@ -21,6 +21,8 @@ class Program
         Directory.CreateDirectory(args[0]);
 
         IscusDBAdmin db = IscusDBAdmin.GetUniqueInstance();
+        // The control limits that a first start writes into the factory defaults.
+        db.InitiateCalibratorResponses();
         // On a first start this asks for the hardware of the new database.
         if (!db.InitiateDatabase())
         {

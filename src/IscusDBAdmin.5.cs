@@ -10,8 +10,8 @@ namespace MILEDEX.DatabaseAdminCe
         #region table "Patient"
 
         /// <summary>
-        /// Renames a patient and updates the names. If another patient already has the new ID, the
-        /// two records are merged instead of renamed.
+        /// Renames a patient, with its admissions, and updates the names. If another patient
+        /// already has the new ID, the two records are merged instead of renamed.
         /// </summary>
         public void UpdatePatient(string currentPatientID, string newPatientID, string newFirstName, string newLastName)        
         {
@@ -40,8 +40,8 @@ namespace MILEDEX.DatabaseAdminCe
                         // admissions would point at a patient that no longer exists.
                         this.UpdateTable("Admission",
                             "Patient", "Patient",
-                            SqlDbType.NVarChar, SqlDbType.NVarChar, 
-                            NVARCHAR_DEFAULT_SIZE, NVARCHAR_DEFAULT_SIZE, 
+                            SqlDbType.NVarChar, SqlDbType.NVarChar,
+                            NVARCHAR_DEFAULT_SIZE, NVARCHAR_DEFAULT_SIZE,
                             newPatientID, currentPatientID);
 
                         // Merge step 2: once nothing refers to the current patient, its row is
@@ -62,7 +62,7 @@ namespace MILEDEX.DatabaseAdminCe
                     try
                     {
                         // Plain rename: the ID and both names change in one statement, matched on
-                        // the old ID.
+                        // the old ID. The admissions then move to the new ID, as in merge step 1.
                         cmd.CommandText = string.Format("UPDATE {0} SET {1} = ?, {2} = ?, {3} = ? WHERE {4} = ?",
                             "Patient",
                             Patient_PatientID,
@@ -80,6 +80,12 @@ namespace MILEDEX.DatabaseAdminCe
 
                         cmd.Prepare();
                         cmd.ExecuteNonQuery();
+
+                        this.UpdateTable("Admission",
+                            "Patient", "Patient",
+                            SqlDbType.NVarChar, SqlDbType.NVarChar,
+                            NVARCHAR_DEFAULT_SIZE, NVARCHAR_DEFAULT_SIZE,
+                            newPatientID, currentPatientID);
                     }
                     finally
                     {

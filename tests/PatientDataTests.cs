@@ -44,12 +44,15 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Admin.UpdatePatient("P1", "P3", "Ann", "Lind");
             Assert.Equal(new[] { "P2", "P3" }, Table("Patient").Select(r => r["PatientID"]).OrderBy(id => id));
             Assert.Equal("Ann", Where("Patient", "PatientID", "P3").Single()["FirstName"]);
+            // The admission follows the renamed patient.
+            Assert.Empty(Rows(() => Admin.GetAdmissions("P1")));
+            Assert.Equal(given, Rows(() => Admin.GetAdmissions("P3")).Single()["UniqueID"]);
 
-            // P3 exists already: P2 is merged into it, with its admissions.
-            Admin.UpdatePatient("P2", "P3", "Bo", "Lind");
+            // P3 exists already, whatever the case: P2 is merged into it, with its admissions.
+            Admin.UpdatePatient("P2", "p3", "Bo", "Lind");
             Assert.Equal("Bo", Where("Patient", "PatientID", "P3").Single()["FirstName"]);
             Assert.Empty(Where("Patient", "PatientID", "P2"));
-            Assert.Equal(2, Rows(() => Admin.GetAdmissions("P3")).Count);
+            Assert.Equal(3, Rows(() => Admin.GetAdmissions("p3")).Count);
         }
 
         [Fact]
