@@ -103,8 +103,9 @@ namespace MILEDEX.DatabaseAdminCe
 			Assembly thisAssembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.Stream str = thisAssembly.GetManifestResourceStream(name);
             if (str != null) {
-                StreamReader reader = new StreamReader(str);
-                return reader.ReadToEnd();
+                using (StreamReader reader = new StreamReader(str)) {
+                    return reader.ReadToEnd();
+                }
 			} else {
 				// A resource name that is not found returns an empty script rather than throwing.
 				return "";

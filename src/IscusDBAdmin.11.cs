@@ -557,8 +557,10 @@ namespace MILEDEX.DatabaseAdminCe
             {
                 File.Delete(DATABASE_FULL_FILE_NAME);
             }
-            SqlCeEngine engine = new SqlCeEngine(DATABASE_CONNECTION_STRING);
-            engine.CreateDatabase();
+            using (SqlCeEngine engine = new SqlCeEngine(DATABASE_CONNECTION_STRING))
+            {
+                engine.CreateDatabase();
+            }
 
             // The connection stays open only while the tables are created. The finally block
             // closes it even if CreateTables throws.

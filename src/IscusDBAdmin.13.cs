@@ -566,6 +566,7 @@ namespace MILEDEX.DatabaseAdminCe
                         int id = reader.GetInt32(0);
                         mdMeasurementsWithdeletedPoints.Add(id);
                     }
+                    reader.Close();
                 }
                 finally
                 {
@@ -691,6 +692,13 @@ namespace MILEDEX.DatabaseAdminCe
                     int eventId = reader.GetInt32(0);
                     EventsToBeDeleted.Add(eventId);
                 }
+                reader.Close();
+            }
+            catch
+            {
+                // The connection opened above is released here too when the select fails.
+                CloseConnection();
+                throw;
             }
             finally
             {
@@ -768,6 +776,8 @@ namespace MILEDEX.DatabaseAdminCe
                             counter++; // count csp:s
                         }
                     }
+                    reader.Close();
+                    cntCmd.Dispose();
                 }
                 finally
                 {

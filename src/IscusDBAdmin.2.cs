@@ -144,9 +144,9 @@ namespace MILEDEX.DatabaseAdminCe
                     // If the open fails, the count and the mutex are both restored, so the caller
                     // must not call CloseConnection. Setting the count to zero rather than
                     // decrementing assumes no other holders, which the held mutex ensures at count
-                    // 1.
-                    connectionMutex.ReleaseMutex();
+                    // 1; it is reset before the mutex goes to a waiting opener.
                     openConnectionCalls = 0;
+                    connectionMutex.ReleaseMutex();
                     throw;
                 }
             }

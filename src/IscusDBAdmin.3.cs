@@ -203,9 +203,10 @@ namespace MILEDEX.DatabaseAdminCe
                 }
                 catch
                 {
-                    // A failure is rolled back here and not rethrown, so the caller does not learn
-                    // that the insert failed.
+                    // A failure is rolled back here and rethrown, so the caller learns that the
+                    // insert failed.
                     transaction.Rollback();
+                    throw;
                 }
             }
             finally
@@ -423,12 +424,8 @@ namespace MILEDEX.DatabaseAdminCe
             insertCmd.CommandText = ConstructInsertInto(TABLENAME_ControlSamplePoint, "ControlSample", "TimeInMs", "SampleValue");
             insertCmd.Parameters.Add("pControlSample", SqlDbType.Int).Value = controlSampleNo;
             
-            SqlCeParameter pTime = null;
-            // pTime is added only when times are given. Every branch below still sets it.
-            if (times!=null)
-            {
-            pTime =  insertCmd.Parameters.Add("pTime", SqlDbType.Int);
-            }
+            // pTime is always added, as the insert has a column for it. Every branch below sets it.
+            SqlCeParameter pTime = insertCmd.Parameters.Add("pTime", SqlDbType.Int);
             
             SqlCeParameter pValue = insertCmd.Parameters.Add("pValue", SqlDbType.Int);
 
@@ -533,8 +530,9 @@ namespace MILEDEX.DatabaseAdminCe
                     }
                     catch
                     {
-                        // Rollback swallows the error, so the caller sees a normal return.
+                        // The error is rethrown after the rollback, so the caller sees it.
                         transaction.Rollback();
+                        throw;
                     }
                 }
             }

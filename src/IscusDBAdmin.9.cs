@@ -844,9 +844,10 @@ namespace MILEDEX.DatabaseAdminCe
 				}
 				catch
 				{
-					// Any failure inside the transaction is rolled back here and not rethrown, so
-					// the caller receives no error.
+					// Any failure inside the transaction is rolled back here and rethrown, so the
+					// caller receives the error.
 					toTransact.Rollback();
+					throw;
 				}
 			}
 			finally

@@ -155,9 +155,9 @@ namespace MILEDEX.DatabaseAdminCe
                                 newValue = XmlConvert.ToString((Guid)oCell);
                                 break;
                             default:
-                                // Any other type falls back to ToString, whose output can depend
-                                // on the current culture, unlike the XmlConvert cases above.
-                                newValue = oCell.ToString();
+                                // Any other type is written with the invariant culture, as the
+                                // XmlConvert cases above are.
+                                newValue = Convert.ToString(oCell, System.Globalization.CultureInfo.InvariantCulture);
                                 break;
                         }
                         theWriter.WriteString(newValue);

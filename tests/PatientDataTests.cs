@@ -93,6 +93,9 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Admin.AddMDMeasurementAndSamples(2, 0, T0.AddHours(3), T0.AddHours(3), 1, "V3", 6.1, 0, 30002, 14, 1, 2, 3, 4, Points(60), Times(60), true);
             Admin.AddMDMeasurementAndSamples(0, 0, T0.AddHours(4), T0.AddHours(4), 1, null, 5.9, 0, 30003, 15, 1, 2, 3, 4, Points(3), Times(3), false);
             Admin.SetMDMeasurementHidden(0, T0.AddHours(1), 1, true);
+            // Samples without their times can't be stored: the caller is told, and nothing stays.
+            Assert.ThrowsAny<Exception>(() => Admin.AddMDMeasurementAndSamples(0, 0, T0.AddHours(5), T0.AddHours(5), 1, null, 5.8, 0, 30004, 16, 1, 2, 3, 4, Points(3), null, false));
+            Assert.Equal(4, Table("MDMeasurement").Count);
 
             var glucose = Rows(() => Admin.FetchMDSamples("Glucose"));
             Assert.Equal(new object[] { 3, 2, 0 }, glucose.Select(r => r["ID"]));
@@ -144,6 +147,8 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Admin.AddCalibrationInjection(first, false, T0.AddMinutes(2), 30001, 13, Points(80), Times(80), false, 1, 2, 3, 4, 0.5);
             Admin.AddCalibrationInjection(first, false, T0.AddMinutes(3), 30002, 14, null, null, true, 1, 2, 3, 4, 0.5);
             Admin.AddCalibrationInjection(third, false, T0.AddMinutes(4), 30003, 15, null, null, true, 1, 2, 3, 4, 0.5);
+            // Points without their times fail visibly, and leave no injection behind.
+            Assert.ThrowsAny<Exception>(() => Admin.AddCalibrationInjection(first, false, T0.AddMinutes(5), 30004, 16, Points(3), null, true, 1, 2, 3, 4, 0.5));
 
             var injections = Rows(() => Admin.GetCalibrationInjection(first));
             Assert.Equal(new object[] { 0, 1, 2 }, injections.Select(r => r["ID"]));
@@ -166,6 +171,8 @@ namespace MILEDEX.DatabaseAdminCe.Tests
             Admin.AddControlSample(0, "Glucose", T0, 5.1, 30000, 12, 1, 0, 1, 2, 3, 4, Points(3), Times(3));
             Admin.AddAutoControlSample(0, "Lactate", T0.AddHours(1), 3.1, 30001, 13, 2, 1, 1, 2, 3, 4, Points(70), Times(70), "AutoControlMedium", 1);
             Admin.AddControlSample(1, "Urea", T0.AddHours(2), 6.1, 30002, 14, 1, 0, 1, 2, 3, 4, null, null);
+            // Points without their times fail visibly, and leave no sample behind.
+            Assert.ThrowsAny<Exception>(() => Admin.AddControlSample(1, "Urea", T0.AddHours(3), 6.2, 30003, 15, 1, 0, 1, 2, 3, 4, Points(3), null));
 
             var samples = Table("ControlSample");
             Assert.Equal(new object[] { 0, 1, 2 }, samples.Select(r => r["ID"]));
