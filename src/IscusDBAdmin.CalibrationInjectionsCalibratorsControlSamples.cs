@@ -123,8 +123,7 @@ namespace MILEDEX.DatabaseAdminCe
                             cmd.Prepare();
                             // ExecuteScalar is converted through a string because @@IDENTITY comes
                             // back as a numeric type rather than an int.
-                            string tmpStr = cmd.ExecuteScalar().ToString();
-                            int calibrationInjectionNo = int.Parse(tmpStr);
+                            int calibrationInjectionNo = int.Parse(cmd.ExecuteScalar().ToString());
 
                                 cmd.CommandText = ConstructInsertInto(TABLENAME_CalibrationInjectionPoint, "CalibrationInjection", "TimeInMs", "SampleValue");
                                 cmd.Parameters.Add("pCalibrationInjection", SqlDbType.Int).Value = calibrationInjectionNo;
@@ -148,8 +147,8 @@ namespace MILEDEX.DatabaseAdminCe
                                     // after a row is written, so each input sample yields at most
                                     // one row.
                                     int j = 1000;
-                                    int IntTemp = 0;
-                                    double DblTemp = 1, DblTemp1 = 1, DblTemp2 = 1;
+                                    int interpolatedPoint = 0;
+                                    double timeDifference = 1, pointDifference = 1, slope = 1;
 
                                     pValue.Value = thePoints[0];
                                     pTime.Value = 0;
@@ -163,19 +162,19 @@ namespace MILEDEX.DatabaseAdminCe
                                     {
                                         if (theTimes[i] >= j)
                                         {
-                                            DblTemp = theTimes[i] - theTimes[i - 1];
+                                            timeDifference = theTimes[i] - theTimes[i - 1];
                                             // The point difference is taken in double, not uint,
                                             // so a falling curve gives a negative slope instead of
                                             // wrapping round. Example: points 300 then 100 gives
                                             // -200.
-                                            DblTemp1 = thePoints[i];
-                                            DblTemp1 = DblTemp1 - thePoints[i - 1];
-                                            DblTemp2 = DblTemp1 / DblTemp;
+                                            pointDifference = thePoints[i];
+                                            pointDifference = pointDifference - thePoints[i - 1];
+                                            slope = pointDifference / timeDifference;
                                             // Worked example: times 900 and 1100 with points 100
                                             // and 300 give a slope of 1 per ms. At j = 1000 this
                                             // is 100 + 1 * 100 = 200.
-                                            IntTemp = (int)Math.Round((DblTemp2 * (j - theTimes[i - 1])) + thePoints[i - 1]);
-                                            pValue.Value = IntTemp;
+                                            interpolatedPoint = (int)Math.Round((slope * (j - theTimes[i - 1])) + thePoints[i - 1]);
+                                            pValue.Value = interpolatedPoint;
                                             pTime.Value = j;
                                             cmd.ExecuteNonQuery();
                                             j = j + 1000;
@@ -233,7 +232,7 @@ namespace MILEDEX.DatabaseAdminCe
         /// This builds the calibrator analyte table, pairing each calibrator type with an analyte
         /// and its concentration.
         /// </summary>
-        private static string SQLCreateCalibratorVariable()
+        private static string SQLCreateCalibratorAnalyte()
         {
             return
                 String.Format("CREATE TABLE {0} (" +
@@ -417,8 +416,7 @@ namespace MILEDEX.DatabaseAdminCe
             insertCmd.Parameters.Clear();
             insertCmd.CommandText = String.Format("SELECT @@IDENTITY FROM {0}", "ControlSample");
             insertCmd.Prepare();
-            string tmpStr = insertCmd.ExecuteScalar().ToString();
-            int controlSampleNo = int.Parse(tmpStr);
+            int controlSampleNo = int.Parse(insertCmd.ExecuteScalar().ToString());
 
             insertCmd.Parameters.Clear();
             insertCmd.CommandText = ConstructInsertInto(TABLENAME_ControlSamplePoint, "ControlSample", "TimeInMs", "SampleValue");
@@ -436,8 +434,8 @@ namespace MILEDEX.DatabaseAdminCe
             if (points.Length > 50)
             {
                 int j = 1000;
-                int IntTemp = 0;
-                double DblTemp = 1, DblTemp1 = 1, DblTemp2 = 1;
+                int interpolatedPoint = 0;
+                double timeDifference = 1, pointDifference = 1, slope = 1;
 
                 pValue.Value = points[0];
                 pTime.Value = 0;
@@ -450,12 +448,12 @@ namespace MILEDEX.DatabaseAdminCe
                         // The time difference is computed in uint, so times must be strictly
                         // ascending. If two times were equal, the slope would be a division by
                         // zero in double.
-                        DblTemp = times[i] - times[i - 1];
-                        DblTemp1 = points[i];
-                        DblTemp1 = DblTemp1 - points[i - 1];
-                        DblTemp2 = DblTemp1 / DblTemp;
-                        IntTemp = (int)Math.Round((DblTemp2 * (j - times[i - 1])) + points[i - 1]);
-                        pValue.Value = IntTemp;
+                        timeDifference = times[i] - times[i - 1];
+                        pointDifference = points[i];
+                        pointDifference = pointDifference - points[i - 1];
+                        slope = pointDifference / timeDifference;
+                        interpolatedPoint = (int)Math.Round((slope * (j - times[i - 1])) + points[i - 1]);
+                        pValue.Value = interpolatedPoint;
                         if ( times != null)
                         pTime.Value = j;
                         insertCmd.ExecuteNonQuery();
@@ -502,7 +500,7 @@ namespace MILEDEX.DatabaseAdminCe
                         cmd.Parameters.Add("pConcentration", SqlDbType.Float).Value = concentration;
                         cmd.Parameters.Add("pWaterLevel", SqlDbType.Int).Value = (int)waterLevel;
                         cmd.Parameters.Add("pOffset", SqlDbType.Int).Value = (int)offset;
-						cmd.Parameters.Add("pMeasurementStatus", SqlDbType.Int).Value = (int)measurementStatus;
+						cmd.Parameters.Add("pMeasurementStatus", SqlDbType.Int).Value = measurementStatus;
 						// attempt is passed as a uint. The int parameter converts it when the
 						// command runs.
 						cmd.Parameters.Add("pAttempt", SqlDbType.Int).Value = attempt;
@@ -561,7 +559,7 @@ namespace MILEDEX.DatabaseAdminCe
                     cmd.Parameters.Add("pConcentration", SqlDbType.Float).Value = concentration;
                     cmd.Parameters.Add("pWaterLevel", SqlDbType.Int).Value = (int)waterLevel;
                     cmd.Parameters.Add("pOffset", SqlDbType.Int).Value = (int)offset;
-                    cmd.Parameters.Add("pMeasurementStatus", SqlDbType.Int).Value = (int)measurementStatus;
+                    cmd.Parameters.Add("pMeasurementStatus", SqlDbType.Int).Value = measurementStatus;
                     cmd.Parameters.Add("pAttempt", SqlDbType.Int).Value = attempt;
                     // Auto-control samples are marked true and also carry CalibratorType and
                     // AutoControlResult.

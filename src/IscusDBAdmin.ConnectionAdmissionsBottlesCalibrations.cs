@@ -223,11 +223,9 @@ namespace MILEDEX.DatabaseAdminCe
         /// </summary>
         private static string SQLCreateAdmission()
         {
-            string SQLCreateAdmission;
-
             // ID is an identity starting at 0, so the first admission receives number 0, not 1.
             // UniqueID defaults to NEWID() when no value is inserted.
-            SQLCreateAdmission = string.Format("CREATE TABLE {0} ({1} int IDENTITY (0,1) NOT NULL , {2} nvarchar (50)  NOT NULL , {3} nvarchar (50) NULL , {4} datetime NOT NULL, {5} nvarchar (50) NULL, {6} uniqueidentifier NOT NULL DEFAULT NEWID(), {7} nvarchar (50) NULL, {8} datetime NULL, {9} bit NULL )",
+            return string.Format("CREATE TABLE {0} ({1} int IDENTITY (0,1) NOT NULL , {2} nvarchar (50)  NOT NULL , {3} nvarchar (50) NULL , {4} datetime NOT NULL, {5} nvarchar (50) NULL, {6} uniqueidentifier NOT NULL DEFAULT NEWID(), {7} nvarchar (50) NULL, {8} datetime NULL, {9} bit NULL )",
             // 0
             "Admission",
             // 1
@@ -249,8 +247,6 @@ namespace MILEDEX.DatabaseAdminCe
             //9
             Admission_MDDataReduced_nullable
             );
-
-            return (SQLCreateAdmission);
         }//SQLCreateAdmission()
 
 
@@ -303,7 +299,7 @@ namespace MILEDEX.DatabaseAdminCe
 
                         // Null and "" are both stored as NULL, the same rule as for the patient
                         // ID.
-                        if (admissionMachineSerialNo != null && false.Equals(admissionMachineSerialNo == ""))
+                        if (admissionMachineSerialNo != null && admissionMachineSerialNo != "")
                         {
                             command.Parameters.Add("pAdmissionMachine", SqlDbType.NVarChar, NVARCHAR_DEFAULT_SIZE).Value = admissionMachineSerialNo;
                         }
@@ -335,8 +331,7 @@ namespace MILEDEX.DatabaseAdminCe
                         // The parse happens after the commit. If the value were not numeric, the
                         // exception would reach the catch and Rollback would be called on an
                         // already committed transaction.
-                        int retVal = int.Parse(newID);
-                        return retVal;
+                        return int.Parse(newID);
                     }
                     finally
                     {
@@ -948,9 +943,7 @@ namespace MILEDEX.DatabaseAdminCe
 
                     // The cast requires an int result. An unreadable row would yield null and
                     // throw.
-                    int newID = (int)command.ExecuteScalar();
-
-                    return newID;
+                    return (int)command.ExecuteScalar();
                 }
                 finally
                 {
@@ -1015,9 +1008,7 @@ namespace MILEDEX.DatabaseAdminCe
 
                     command.Prepare();
 
-                    int newID = (int)command.ExecuteScalar();
-
-                    return newID;
+                    return (int)command.ExecuteScalar();
                 }
                 finally
                 {

@@ -446,15 +446,14 @@ namespace MILEDEX.DatabaseAdminCe
 						// get ID of created production test case
 						cmd.CommandText = string.Format(
 							"SELECT @@IDENTITY FROM {0}", "ProductionTestCase");
-						string idString = cmd.ExecuteScalar().ToString();
-						int idInt = int.Parse(idString);
+						int productionTestCaseID = int.Parse(cmd.ExecuteScalar().ToString());
 
 						cmd.CommandText = ConstructInsertInto(TABLENAME_Sample,
 							"ProductionTestCase", "Number","SampleValue");
-						cmd.Parameters.Add("pProductionTestCase", SqlDbType.Int).Value = idInt;
+						cmd.Parameters.Add("pProductionTestCase", SqlDbType.Int).Value = productionTestCaseID;
 						// The sample parameters are created and prepared once and then rebound for
 						// each value, so the loop runs only one prepared statement.
-						SqlCeParameter number1 = cmd.Parameters.Add("pNumber",SqlDbType.Int);
+						SqlCeParameter sampleNumber = cmd.Parameters.Add("pNumber",SqlDbType.Int);
 						SqlCeParameter voltage = cmd.Parameters.Add("pValue", SqlDbType.Float);
 						cmd.Prepare();
 
@@ -467,7 +466,7 @@ namespace MILEDEX.DatabaseAdminCe
 							// with no samples.
 							if (!double.IsNaN(theValues[i]))
 							{
-								number1.Value = i;
+								sampleNumber.Value = i;
 								voltage.Value = theValues[i];
 								cmd.ExecuteNonQuery();
 							}

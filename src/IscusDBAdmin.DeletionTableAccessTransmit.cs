@@ -834,8 +834,8 @@ namespace MILEDEX.DatabaseAdminCe
             // The cancel flag is reset at the start, so a StopTransmitDatabase call made before
             // this method starts has no effect.
             this.sendDatabaseToServerCanceled = false;
-            MiledexDbToXml excelConvert = new MiledexDbToXml();
-            excelConvert.OnSendDataToServer += new SendDataToServerDelegate(xmlCallback.Invoke);
+            MiledexDbToXml xmlConverter = new MiledexDbToXml();
+            xmlConverter.OnSendDataToServer += new SendDataToServerDelegate(xmlCallback.Invoke);
             string tableName = "";
             OpenConnection();
             try
@@ -859,7 +859,7 @@ namespace MILEDEX.DatabaseAdminCe
                     progressCallback.Invoke((UInt32)(i * 100 / theDataBaseTables.Count), tableName);
                     // GetTable returns a reader on the open connection, so ReadAndQueue must be
                     // done with it before the connection is closed on the next line.
-                    excelConvert.ReadAndQueue(machineIdentifier, tableName, this.GetTable(tableName));
+                    xmlConverter.ReadAndQueue(machineIdentifier, tableName, this.GetTable(tableName));
                     // The connection is closed and opened again between tables, and the sleep
                     // gives up the rest of the time slice so other threads can run during a long
                     // transmit.

@@ -443,7 +443,7 @@ namespace MILEDEX.DatabaseAdminCe
                 DoCreateTable(SQLCommand, SQLCreateCalibrationInjectionPoint());
                 DoCreateTable(SQLCommand, SQLCreateCalibratorResponseConstraint());
                 DoCreateTable(SQLCommand, SQLCreateCalibratorType());
-                DoCreateTable(SQLCommand, SQLCreateCalibratorVariable());
+                DoCreateTable(SQLCommand, SQLCreateCalibratorAnalyte());
                 DoCreateTable(SQLCommand, SQLCreateCatheterLocation());
                 DoCreateTable(SQLCommand, SQLCreateControlSample());
                 DoCreateTable(SQLCommand, SQLCreateControlSamplePoint());
@@ -497,12 +497,12 @@ namespace MILEDEX.DatabaseAdminCe
             {
                 SqlCeErrorCollection errorsSQLCE = e.Errors;
                 StringBuilder bldr = new StringBuilder();
-                Exception innerException0 = e.InnerException;
-                if (innerException0 != null)
+                Exception innerException = e.InnerException;
+                if (innerException != null)
                 {
                     // The inner exception, if there is one, is shown in its own dialog ahead of
                     // the per-error details.
-                    FormYesNo.InvokeShowDialog("Inner Exception: " + innerException0.ToString());
+                    FormYesNo.InvokeShowDialog("Inner Exception: " + innerException.ToString());
                 }
                 foreach (SqlCeError err in errorsSQLCE)
                 {

@@ -354,8 +354,7 @@ namespace MILEDEX.DatabaseAdminCe
                     cmd.CommandText = String.Format("DELETE {0} WHERE {1} < ?", TABLENAME_MDMeasurement, "InjectionTime");
                     cmd.Parameters.Add("pDate", SqlDbType.DateTime).Value = timeLimit;
                     cmd.Prepare();
-                    int rows = cmd.ExecuteNonQuery();
-                    return rows;
+                    return cmd.ExecuteNonQuery();
                 }
                 finally
                 {
@@ -525,8 +524,7 @@ namespace MILEDEX.DatabaseAdminCe
                         cmd.Parameters.Add(String.Format("p{0}", ptd.ID.ToString()), SqlDbType.Int).Value = ptd.ID;
                     }
                     cmd.Prepare();
-                    int rows = cmd.ExecuteNonQuery();
-                    return rows;
+                    return cmd.ExecuteNonQuery();
                 }
                 finally
                 {
@@ -689,8 +687,7 @@ namespace MILEDEX.DatabaseAdminCe
 
                 for (; (counter < maxDeleteCount) && (reader.Read()); counter++)
                 {
-                    int eventId = reader.GetInt32(0);
-                    EventsToBeDeleted.Add(eventId);
+                    EventsToBeDeleted.Add(reader.GetInt32(0));
                 }
                 reader.Close();
             }
@@ -723,8 +720,7 @@ namespace MILEDEX.DatabaseAdminCe
                         cmd.Parameters.Add(String.Format("p{0}", id.ToString()), SqlDbType.Int).Value = id;
                     }
                     cmd.Prepare();
-                    int retVal = cmd.ExecuteNonQuery();
-                    return retVal;
+                    return cmd.ExecuteNonQuery();
 
                 }
                 finally

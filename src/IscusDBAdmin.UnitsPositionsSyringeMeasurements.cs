@@ -658,16 +658,16 @@ namespace MILEDEX.DatabaseAdminCe
                     
 					SqlCeDataReader toRead = toExecute.ExecuteReader();
 
-					UInt32 attempt_i = 0, maxAttempt = 0;			
+					UInt32 storedAttempt = 0, maxAttempt = 0;			
 					// The reader is closed before the command is reused for the insert, since it
 					// still holds the command's results.
 					try
 					{
 						while(toRead.Read())
 						{
-							attempt_i = (UInt32) toRead.GetInt32(0);
-							if(maxAttempt < attempt_i)
-								maxAttempt = attempt_i;
+							storedAttempt = (UInt32) toRead.GetInt32(0);
+							if(maxAttempt < storedAttempt)
+								maxAttempt = storedAttempt;
 						}
 						// This moves the attempt number past any attempt already stored for the
 						// same recording and timestamp. For example, with stored attempts 1 and 2,
@@ -750,11 +750,9 @@ namespace MILEDEX.DatabaseAdminCe
 							toExecute.CommandText = string.Format("SELECT @@IDENTITY FROM {0}", TABLENAME_MDMeasurement);
 							// @@IDENTITY returns the identity of the measurement row just
 							// inserted. The point rows reference it, so it must be read before the
-							// command text and parameters are replaced.
-							string tempRecordingID = toExecute.ExecuteScalar().ToString();
-							// The identity comes back as an object, so it is turned into text and
-							// parsed to an int.
-							int mdMeasurementID = int.Parse(tempRecordingID);
+							// command text and parameters are replaced. The identity comes back as an
+							// object, so it is turned into text and parsed to an int.
+							int mdMeasurementID = int.Parse(toExecute.ExecuteScalar().ToString());
 
                             // Clear the parameter collection, so you can use it again
                             toExecute.Parameters.Clear();
@@ -775,9 +773,9 @@ namespace MILEDEX.DatabaseAdminCe
 								// Store the samples with exact 1000 ms resolution.
 								int recordingTime = 1000;
 								int currentSample = 0;
-								double timeConstant = 1;
-								double sampleConstant = 1;
-								double tempConstant = 1;
+								double timeDifference = 1;
+								double sampleDifference = 1;
+								double slope = 1;
 
 								// The first sample is always stored at time 0, whatever
 								// theTimes[0] holds.
@@ -791,9 +789,9 @@ namespace MILEDEX.DatabaseAdminCe
 								{
 									if(theTimes[i] >= recordingTime)
 									{
-										timeConstant = theTimes[i] - theTimes[i-1];
-										sampleConstant = (double)theSamples[i] - theSamples[i-1];
-										tempConstant = sampleConstant / timeConstant;
+										timeDifference = theTimes[i] - theTimes[i-1];
+										sampleDifference = (double)theSamples[i] - theSamples[i-1];
+										slope = sampleDifference / timeDifference;
 										// This interpolates at the grid time between the previous
 										// and current sample. For example, with samples 100 at 980
 										// ms and 140 at 1020 ms, the slope is 40/40 = 1 per ms.
@@ -801,7 +799,7 @@ namespace MILEDEX.DatabaseAdminCe
 										// 100 = 120. Each input sample yields at most one grid
 										// point, so a gap wider than 1000 ms advances the grid by
 										// only one step.
-										currentSample = (int) Math.Round(tempConstant * (recordingTime - theTimes[i-1]) + theSamples[i-1]);
+										currentSample = (int) Math.Round(slope * (recordingTime - theTimes[i-1]) + theSamples[i-1]);
 
 										yValue.Value = currentSample;
 
