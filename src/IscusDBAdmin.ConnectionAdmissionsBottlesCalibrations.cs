@@ -37,7 +37,7 @@ namespace MILEDEX.DatabaseAdminCe
             DateTime WasLatestCloseRequest = latestCloseRequest;
             int WasLatestCloseRequestCount = latestCloseRequestCount;
 
-            for (int i = 0; i <= 300; i++)
+            for (int i = 0; i <= IDLE_TIME_BEFORE_CLOSE_SECONDS; i++)
             {
                 // The 1 ms sleep before the check lets a racing request update latestCloseRequest
                 // first. The remaining 999 ms completes the one-second poll period.
@@ -59,7 +59,7 @@ namespace MILEDEX.DatabaseAdminCe
                 // The idle time is measured from the latest request, not from when this worker
                 // started. The close happens only if 300 seconds have passed with nothing opened
                 // since.
-                if (this.dbConnectionIsOpen && this.openConnectionCalls == 0 && latestCloseRequest.AddSeconds(300) < DateTime.Now)
+                if (this.dbConnectionIsOpen && this.openConnectionCalls == 0 && latestCloseRequest.AddSeconds(IDLE_TIME_BEFORE_CLOSE_SECONDS) < DateTime.Now)
                 {
                     mainConnection.Close();
                     dbConnectionIsOpen = false;

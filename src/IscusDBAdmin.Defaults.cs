@@ -31,7 +31,7 @@ namespace MILEDEX.DatabaseAdminCe
                 // machine row by this same string. It is read back further down to key the rack
                 // holders.
                 SetMachineSerialNo("no serial assigned"); // no serial assigned
-                UpdateMachine("no serial assigned", Machine_DatabaseRevision, SqlDbType.Int, 8);
+                UpdateMachine("no serial assigned", Machine_DatabaseRevision, SqlDbType.Int, DATABASE_REVISION);
 
                 // Only the three listed variants write Hardware and HatchTriggerPosition. Any
                 // other enum value leaves both unwritten. Both ForIscus variants share one code
@@ -54,17 +54,17 @@ namespace MILEDEX.DatabaseAdminCe
                 UpdateMachine("no serial assigned", Machine_Factor_Pipettor_deciul_To_uStep, SqlDbType.Float, DEFAULT_Factor_Pipettor_deciul_To_uStep);
 
                 UpdateMachine("no serial assigned", Machine_Factor_Wash_deciul_To_uStep, SqlDbType.Float, DEFAULT_Factor_Wash_deciul_To_uStep);
-                UpdateMachine("no serial assigned", Machine_WashCyclesAfterSensor, SqlDbType.Int, 10);
-                UpdateMachine("no serial assigned", Machine_WasteCyclesAfterSensor, SqlDbType.Int, 0);
+                UpdateMachine("no serial assigned", Machine_WashCyclesAfterSensor, SqlDbType.Int, DEFAULT_WASH_CYCLES_AFTER_SENSOR);
+                UpdateMachine("no serial assigned", Machine_WasteCyclesAfterSensor, SqlDbType.Int, DEFAULT_WASTE_CYCLES_AFTER_SENSOR);
                 UpdateMachine("no serial assigned", Machine_FlushVolume, SqlDbType.Int, DEFAULT_FLUSH_VOLUME);
                 UpdateMachine("no serial assigned", Machine_CenterVolume, SqlDbType.Int, DEFAULT_CENTER_VOLUME);
-                UpdateMachine("no serial assigned", Machine_AirGapVolume, SqlDbType.Int, 10);
+                UpdateMachine("no serial assigned", Machine_AirGapVolume, SqlDbType.Int, DEFAULT_AIR_GAP);
 
-                UpdateMachine("no serial assigned", Machine_WashContainerCapacity, SqlDbType.Int, 99999);
-                UpdateMachine("no serial assigned", Machine_WashContainerRemainingVolume, SqlDbType.Int, 10);
+                UpdateMachine("no serial assigned", Machine_WashContainerCapacity, SqlDbType.Int, DEFAULT_WASH_CONTAINER_CAPACITY);
+                UpdateMachine("no serial assigned", Machine_WashContainerRemainingVolume, SqlDbType.Int, DEFAULT_WASH_CONTAINER_REMAINING_VOLUME);
 
-                UpdateMachine("no serial assigned", Machine_WasteContainerCapacity, SqlDbType.Int, 99999);
-                UpdateMachine("no serial assigned", Machine_WasteContainerRemainingVolume, SqlDbType.Int, 10);
+                UpdateMachine("no serial assigned", Machine_WasteContainerCapacity, SqlDbType.Int, DEFAULT_WASTE_CONTAINER_CAPACITY);
+                UpdateMachine("no serial assigned", Machine_WasteContainerRemainingVolume, SqlDbType.Int, DEFAULT_WASTE_CONTAINER_REMAINING_VOLUME);
 
                 // These durations are stored as tick counts, hence BigInt, since they exceed the
                 // Int range. One day is 864,000,000,000 ticks, so 42 days is 36,288,000,000,000
@@ -84,38 +84,38 @@ namespace MILEDEX.DatabaseAdminCe
                 {
                     // These are unsigned literals written as SqlDbType.Int. The values shown all
                     // fit in the signed range.
-                    UpdateMachine("no serial assigned", Machine_Speed_X, SqlDbType.Int, 600u);
-                    UpdateMachine("no serial assigned", Machine_Ramp_X, SqlDbType.Int, 10000u);
-                    UpdateMachine("no serial assigned", Machine_Speed_Rea, SqlDbType.Int, 75u);
-                    UpdateMachine("no serial assigned", Machine_Ramp_Rea, SqlDbType.Int, 6000u);
-                    UpdateMachine("no serial assigned", Machine_Speed_Hatch, SqlDbType.Int, 150u);
-                    UpdateMachine("no serial assigned", Machine_Ramp_Hatch, SqlDbType.Int, 6000u);
+                    UpdateMachine("no serial assigned", Machine_Speed_X, SqlDbType.Int, DEFAULT_X_SPEED_ISCUS);
+                    UpdateMachine("no serial assigned", Machine_Ramp_X, SqlDbType.Int, DEFAULT_X_RAMP_ISCUS);
+                    UpdateMachine("no serial assigned", Machine_Speed_Rea, SqlDbType.Int, DEFAULT_REA_SPEED_ISCUS);
+                    UpdateMachine("no serial assigned", Machine_Ramp_Rea, SqlDbType.Int, DEFAULT_REA_RAMP_ISCUS);
+                    UpdateMachine("no serial assigned", Machine_Speed_Hatch, SqlDbType.Int, DEFAULT_HATCH_SPEED_ISCUS);
+                    UpdateMachine("no serial assigned", Machine_Ramp_Hatch, SqlDbType.Int, DEFAULT_HATCH_RAMP_ISCUS);
                     UpdateMachine("no serial assigned", Machine_Speed_Z, SqlDbType.Int, DEFAULT_Z_SPEED_ISCUS);
-                    UpdateMachine("no serial assigned", Machine_Ramp_Z, SqlDbType.Int, 10000u);
+                    UpdateMachine("no serial assigned", Machine_Ramp_Z, SqlDbType.Int, DEFAULT_Z_RAMP_ISCUS);
                 }
                 else
                 {
-                    UpdateMachine("no serial assigned", Machine_Speed_X, SqlDbType.Int, 600u);
-                    UpdateMachine("no serial assigned", Machine_Ramp_X, SqlDbType.Int, 10000u);
-                    UpdateMachine("no serial assigned", Machine_Speed_Rea, SqlDbType.Int, 75u);
-                    UpdateMachine("no serial assigned", Machine_Ramp_Rea, SqlDbType.Int, 6000u);
-                    UpdateMachine("no serial assigned", Machine_Speed_Hatch, SqlDbType.Int, 150u);
-                    UpdateMachine("no serial assigned", Machine_Ramp_Hatch, SqlDbType.Int, 6000u);
+                    UpdateMachine("no serial assigned", Machine_Speed_X, SqlDbType.Int, DEFAULT_X_SPEED_FORSCUS);
+                    UpdateMachine("no serial assigned", Machine_Ramp_X, SqlDbType.Int, DEFAULT_X_RAMP_FORSCUS);
+                    UpdateMachine("no serial assigned", Machine_Speed_Rea, SqlDbType.Int, DEFAULT_REA_SPEED_FORSCUS);
+                    UpdateMachine("no serial assigned", Machine_Ramp_Rea, SqlDbType.Int, DEFAULT_REA_RAMP_FORSCUS);
+                    UpdateMachine("no serial assigned", Machine_Speed_Hatch, SqlDbType.Int, DEFAULT_HATCH_SPEED_FORSCUS);
+                    UpdateMachine("no serial assigned", Machine_Ramp_Hatch, SqlDbType.Int, DEFAULT_HATCH_RAMP_FORSCUS);
                     UpdateMachine("no serial assigned", Machine_Speed_Z, SqlDbType.Int, DEFAULT_Z_SPEED_FORSCUS);
-                    UpdateMachine("no serial assigned", Machine_Ramp_Z, SqlDbType.Int, 10000u);
+                    UpdateMachine("no serial assigned", Machine_Ramp_Z, SqlDbType.Int, DEFAULT_Z_RAMP_FORSCUS);
                 }
                 // The pipetting and wash pump settings do not depend on the hardware variant.
                 UpdateMachine("no serial assigned", Machine_Speed_Pipetting_Aspirate, SqlDbType.Int, DEFAULT_PIPETTING_SPEED_ASPIRATE);
-                UpdateMachine("no serial assigned", Machine_Ramp_Pipetting_Aspirate, SqlDbType.Int, 8000u);
+                UpdateMachine("no serial assigned", Machine_Ramp_Pipetting_Aspirate, SqlDbType.Int, DEFAULT_PIPETTING_RAMP_ASPIRATE);
                 UpdateMachine("no serial assigned", Machine_Speed_Pipetting_Dispense, SqlDbType.Int, DEFAULT_PIPETTING_SPEED_DISPENSE);
-                UpdateMachine("no serial assigned", Machine_Ramp_Pipetting_Dispense, SqlDbType.Int, 8000u);
+                UpdateMachine("no serial assigned", Machine_Ramp_Pipetting_Dispense, SqlDbType.Int, DEFAULT_PIPETTING_RAMP_DISPENSE);
                 UpdateMachine("no serial assigned", Machine_Speed_Pipetting_Low, SqlDbType.Int, DEFAULT_PIPETTING_SPEED_LOW);
-                UpdateMachine("no serial assigned", Machine_Ramp_Pipetting_Low, SqlDbType.Int, 4000u);
+                UpdateMachine("no serial assigned", Machine_Ramp_Pipetting_Low, SqlDbType.Int, DEFAULT_PIPETTING_RAMP_LOW);
                 UpdateMachine("no serial assigned", Machine_Speed_Pipetting_Very_Slow, SqlDbType.Int, DEFAULT_PIPETTING_SPEED_VERY_SLOW);
-                UpdateMachine("no serial assigned", Machine_Ramp_Pipetting_Very_Slow, SqlDbType.Int, 4000u);
-                UpdateMachine("no serial assigned", Machine_Speed_Wash_Aspirate, SqlDbType.Int, 945u);
-                UpdateMachine("no serial assigned", Machine_Ramp_Wash_Aspirate, SqlDbType.Int, 10000u);
-                UpdateMachine("no serial assigned", Machine_Speed_Wash_Dispense, SqlDbType.Int, 945u);
+                UpdateMachine("no serial assigned", Machine_Ramp_Pipetting_Very_Slow, SqlDbType.Int, DEFAULT_PIPETTING_RAMP_VERY_SLOW);
+                UpdateMachine("no serial assigned", Machine_Speed_Wash_Aspirate, SqlDbType.Int, DEFAULT_WASH_PUMP_SPEED_ASPIRATE);
+                UpdateMachine("no serial assigned", Machine_Ramp_Wash_Aspirate, SqlDbType.Int, DEFAULT_WASH_PUMP_RAMP_ASPIRATE);
+                UpdateMachine("no serial assigned", Machine_Speed_Wash_Dispense, SqlDbType.Int, DEFAULT_WASH_PUMP_SPEED_DISPENSE);
                 UpdateMachine("no serial assigned", Machine_Ramp_Wash_Dispense, SqlDbType.Int, DEFAULT_WASH_PUMP_RAMP_DISPENSE);
                 UpdateMachine("no serial assigned", Machine_Speed_ReturnPump, SqlDbType.Int, DEFAULT_RETURN_PUMP_SPEED);
                 UpdateMachine("no serial assigned", Machine_Ramp_ReturnPump, SqlDbType.Int, DEFAULT_RETURN_PUMP_RAMP);
@@ -140,7 +140,7 @@ namespace MILEDEX.DatabaseAdminCe
                 AddUnit("µM", true, 1000000.0);
                 AddUnit("µmol/L", true, 1000000.0);
                 AddUnit("g/dL", false, 0.1);
-                AddUnit("mg/dL", false, CALIBRATOR2_PYRUVATE_CONCENTRATION);
+                AddUnit("mg/dL", false, 100.0);
                 AddUnit("mg/L", false, 1000.0);
                 AddUnit("mg/mL", false, 1.0);
                 AddUnit("µg/L", false, 1000000.0);
@@ -175,13 +175,13 @@ namespace MILEDEX.DatabaseAdminCe
                 //0.0994mM, 0.5%, 0.0481maggie, -0.02484 LSM, offset=0.0116
                 AddReagentTypeLinearityData(XYZPositionName_Normal, "GlucoseReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
-                                            CALIBRATOR_GLUTAMATE_CONCENTRATION, 0.1, 5,
+                                            25, 0.1, 5,
                     150, -25.0, 9.0, 12.0, 0.116, -0.248, 10.0, 10.0);
                 // Each reagent type gets one row for each linearity interval it is reported in.
                 // Glutamate and urea get only the Normal row.
                 AddReagentTypeLinearityData("PreClinical", "GlucoseReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
-                                            6.0, 0.02, MicroStepsToStop,
+                                            6.0, 0.02, 20,
                     150, -25.0, 9.0, 12.0, 0.116, -0.248, 10.0, 10.0);
 
                 //Product                         R2/L-LDH
@@ -235,11 +235,11 @@ namespace MILEDEX.DatabaseAdminCe
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             1500, 10, 5,
                     500, -25.0, 21.5, 16.5, 0.326, -0.361, 10.0, 10.0);
-                // The PreClinical row for pyruvate takes MicroStepsToStop in the third value slot,
+                // The PreClinical row for pyruvate has a sample volume of 20,
                 // as the PreClinical glucose row does.
                 AddReagentTypeLinearityData("PreClinical", "PyruvateReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
-                                            300, 2, MicroStepsToStop,
+                                            300, 2, 20,
                     500, -25.0, 21.5, 16.5, 0.326, -0.361, 10.0, 10.0);
 
 
@@ -263,13 +263,13 @@ namespace MILEDEX.DatabaseAdminCe
                 AddReagentTypeLinearityData(XYZPositionName_Normal, "GlycerolReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             1500, 10, 4,
-                    CALIBRATOR2_PYRUVATE_CONCENTRATION, -25.0, 13.5, 7.5, 0.233, -0.165, 10.0, 10.0);
+                    100, -25.0, 13.5, 7.5, 0.233, -0.165, 10.0, 10.0);
                 //Sample volume: 10uL, see excel file
                 //500µg/L was 100%
                 AddReagentTypeLinearityData("PreClinical", "GlycerolReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             500, 2, 15,
-                    CALIBRATOR2_PYRUVATE_CONCENTRATION, -25.0, 13.5, 7.5, 1.0, -0.165, 10.0, 10.0);
+                    100, -25.0, 13.5, 7.5, 1.0, -0.165, 10.0, 10.0);
                 //1500µg/L = line 150, 100%
                 //1000µg/L = line 153, 70%
                 //700µg/L  = line 155, 50% (1500-10*(X-150)=1000  700=-10*X + 3300   X=153)
@@ -320,7 +320,7 @@ namespace MILEDEX.DatabaseAdminCe
                 AddReagentTypeLinearityData(XYZPositionName_Normal, "UreaReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             17, 0.5, 5,
-                    600, CALIBRATOR2_PYRUVATE_CONCENTRATION, 30.0, 30.0, 0.1, -0.3, 10.0, 10.0);
+                    600, 100, 30.0, 30.0, 0.1, -0.3, 10.0, 10.0);
 
                 /////////////////////////////
                 const double MinResponseGlucoseReagentComposite = 47000;
@@ -371,15 +371,15 @@ namespace MILEDEX.DatabaseAdminCe
                 //Deviation								< 3.0mmol/l ≤ 3.5 mmol/l
                 //Accuracy								< 2.5mmol/l ≤ 0.8 mmol/l
                 AddCalibratorType("Calibrator1", 1,
-                    new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, false, 155160);
+                    new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, false, MOVEZCALIBRATOR_FORSCUS);
                 // The calibrator's analyte concentrations are in each analyte's own unit. Glucose,
                 // lactate and urea are in mM, and pyruvate, glycerol and glutamate in µM.
-                AddCalibratorAnalyte(PRODUCTION_TEST_MAJOR_Glucose, "Calibrator1", 5.55); // mmol/l
-                AddCalibratorAnalyte("Lactate", "Calibrator1", 2.5);
+                AddCalibratorAnalyte(PRODUCTION_TEST_MAJOR_Glucose, "Calibrator1", CALIBRATOR_GLUCOSE_CONCENTRATION); // mmol/l
+                AddCalibratorAnalyte("Lactate", "Calibrator1", CALIBRATOR_LACTATE_CONCENTRATION);
                 AddCalibratorAnalyte("Pyruvate", "Calibrator1", CALIBRATOR_PYRUVATE_CONCENTRATION); // uM
-                AddCalibratorAnalyte("Glycerol", "Calibrator1", 475);
+                AddCalibratorAnalyte("Glycerol", "Calibrator1", CALIBRATOR_GLYCEROL_CONCENTRATION);
                 AddCalibratorAnalyte("Glutamate", "Calibrator1", CALIBRATOR_GLUTAMATE_CONCENTRATION);
-                AddCalibratorAnalyte("Urea", "Calibrator1", 13.3); // mmol/l
+                AddCalibratorAnalyte("Urea", "Calibrator1", CALIBRATOR_UREA_CONCENTRATION); // mmol/l
 
                 //  Calibrator (glucose)		                Glucose	            n/a
                 //  Calibrator (lactate)		                Lactate	            n/a
@@ -387,25 +387,25 @@ namespace MILEDEX.DatabaseAdminCe
                 //  Calibrator (glycerol)                       Glycerol            2.0     2.631578947368420e-3        2.6316e-3               ?
                 //  Calibrator (glutamate)		                Glutamate           0.55    2.000000e-3	                2.0000e-3	            Product.txt, "Glutamate	200µM" text (AdditionalReport, ProductReportType1)
                 //  Calibrator (urea)		                    Urea                n/a
-                AddCalibratorResponseConstraint("Calibrator1", "GlucoseReagent", XYZPositionName_Normal, 1.62162, 0.405405);
-                AddCalibratorResponseConstraint("Calibrator1", "LactateReagent", XYZPositionName_Normal, 1.28, 0.16);
-                AddCalibratorResponseConstraint("Calibrator1", "PyruvateReagent", XYZPositionName_Normal, 0.0096, RESPONSE_LIMIT_MIN_Pyruvate_Normal);
-                AddCalibratorResponseConstraint("Calibrator1", "GlycerolReagent", XYZPositionName_Normal, 0.012632, 0.0031579);
+                AddCalibratorResponseConstraint("Calibrator1", "GlucoseReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glucose_Normal, RESPONSE_LIMIT_MIN_Glucose_Normal);
+                AddCalibratorResponseConstraint("Calibrator1", "LactateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Lactate_Normal, RESPONSE_LIMIT_MIN_Lactate_Normal);
+                AddCalibratorResponseConstraint("Calibrator1", "PyruvateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Pyruvate_Normal, RESPONSE_LIMIT_MIN_Pyruvate_Normal);
+                AddCalibratorResponseConstraint("Calibrator1", "GlycerolReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glycerol_Normal, RESPONSE_LIMIT_MIN_Glycerol_Normal);
                 AddCalibratorResponseConstraint("Calibrator1", "GlutamateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glutamate_Normal, RESPONSE_LIMIT_MIN_Glutamate_Normal); //see  CalibratorAnalyte.Concentration
-                AddCalibratorResponseConstraint("Calibrator1", "UreaReagent", XYZPositionName_Normal, 0.22556, 0.037594);
+                AddCalibratorResponseConstraint("Calibrator1", "UreaReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Urea_Normal, RESPONSE_LIMIT_MIN_Urea_Normal);
 
                 // PC reports
-                AddCalibratorResponseConstraint("Calibrator1", "GlucoseReagent", "PreClinical", 6.48649, 1.62162);
+                AddCalibratorResponseConstraint("Calibrator1", "GlucoseReagent", "PreClinical", RESPONSE_LIMIT_MAX_Glucose_PreClinical, RESPONSE_LIMIT_MIN_Glucose_PreClinical);
                 // For lactate, 2.56 is twice the Normal maximum of 1.28, and 0.64 is four times
                 // the Normal minimum of 0.16.
-                AddCalibratorResponseConstraint("Calibrator1", "LactateReagent", "PreClinical", 2.56, 0.64);
+                AddCalibratorResponseConstraint("Calibrator1", "LactateReagent", "PreClinical", RESPONSE_LIMIT_MAX_Lactate_PreClinical, RESPONSE_LIMIT_MIN_Lactate_PreClinical);
                 // The PreClinical pyruvate minimum, 0.0096, equals the Normal pyruvate maximum.
-                AddCalibratorResponseConstraint("Calibrator1", "PyruvateReagent", "PreClinical", RESPONSE_LIMIT_MAX_Pyruvate_PreClinical, 0.0096);
+                AddCalibratorResponseConstraint("Calibrator1", "PyruvateReagent", "PreClinical", RESPONSE_LIMIT_MAX_Pyruvate_PreClinical, RESPONSE_LIMIT_MIN_Pyruvate_PreClinical);
                 // For glycerol, the minimum 0.012632 equals the Normal maximum, and 0.0505263 is
                 // about four times it.
-                AddCalibratorResponseConstraint("Calibrator1", "GlycerolReagent", "PreClinical", 0.0505263, 0.012632);
+                AddCalibratorResponseConstraint("Calibrator1", "GlycerolReagent", "PreClinical", RESPONSE_LIMIT_MAX_Glycerol_PreClinical, RESPONSE_LIMIT_MIN_Glycerol_PreClinical);
                 /////////////////////////////
-                AddCalibratorType("AutoControlLow", 1, new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, true, 155160);
+                AddCalibratorType("AutoControlLow", 1, new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, true, MOVEZAUTOCONTROL_FORSCUS);
                 AddCalibratorAnalyte(PRODUCTION_TEST_MAJOR_Glucose, "AutoControlLow", CONTROLSAMPLE_LOW_GLUCOSE_CONCENTRATION);
                 AddCalibratorAnalyte("Lactate", "AutoControlLow", CONTROLSAMPLE_LOW_LACTATE_CONCENTRATION);
                 AddCalibratorAnalyte("Pyruvate", "AutoControlLow", CONTROLSAMPLE_LOW_PYRUVATE_CONCENTRATION);
@@ -424,7 +424,7 @@ namespace MILEDEX.DatabaseAdminCe
                 AddCalibratorResponseConstraint("AutoControlLow", "PyruvateReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Low_Pyruvate_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Low_Pyruvate_PreClinical); 
                 AddCalibratorResponseConstraint("AutoControlLow", "GlycerolReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Low_Glycerol_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Low_Glycerol_PreClinical); 
                 /////////////////////////////
-                AddCalibratorType("AutoControlMedium", 1, new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, true, 155160);
+                AddCalibratorType("AutoControlMedium", 1, new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, true, MOVEZAUTOCONTROL_FORSCUS);
                 AddCalibratorAnalyte(PRODUCTION_TEST_MAJOR_Glucose, "AutoControlMedium", CONTROLSAMPLE_MEDIUM_GLUCOSE_CONCENTRATION);
                 AddCalibratorAnalyte("Lactate", "AutoControlMedium", CONTROLSAMPLE_MEDIUM_LACTATE_CONCENTRATION);
                 AddCalibratorAnalyte("Pyruvate", "AutoControlMedium", CONTROLSAMPLE_MEDIUM_PYRUVATE_CONCENTRATION);
@@ -443,7 +443,7 @@ namespace MILEDEX.DatabaseAdminCe
                 AddCalibratorResponseConstraint("AutoControlMedium", "PyruvateReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Medium_Pyruvate_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Medium_Pyruvate_PreClinical); 
                 AddCalibratorResponseConstraint("AutoControlMedium", "GlycerolReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Medium_Glycerol_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Medium_Glycerol_PreClinical); 
                 /////////////////////////////
-                AddCalibratorType("AutoControlHigh", 1, new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, true, 155160);
+                AddCalibratorType("AutoControlHigh", 1, new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, true, MOVEZAUTOCONTROL_FORSCUS);
                 AddCalibratorAnalyte(PRODUCTION_TEST_MAJOR_Glucose, "AutoControlHigh", CONTROLSAMPLE_ELEVATED_GLUCOSE_CONCENTRATION);
                 AddCalibratorAnalyte("Lactate", "AutoControlHigh", CONTROLSAMPLE_ELEVATED_LACTATE_CONCENTRATION);
                 AddCalibratorAnalyte("Pyruvate", "AutoControlHigh", CONTROLSAMPLE_ELEVATED_PYRUVATE_CONCENTRATION);
@@ -473,13 +473,13 @@ namespace MILEDEX.DatabaseAdminCe
                         // These named positions must exist before the rack holders below resolve
                         // them with GetXYZPositionFromName. A name the current variant did not add
                         // cannot be resolved.
-                        AddXYZPosition_Special(XYZPositionName_Normal, 1147392, false, 0, true, 1125000, true, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, true, MoveZWashBin, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_ReagentLoad, 1147392, false, 0, true, 1140000, true, DEFAULT_STEPPER_MOTOR_POSITION_VialLoadPosition, true, MoveZWashBin, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_VialLoad, 1147392, false, 0, false, 0, true, DEFAULT_STEPPER_MOTOR_POSITION_VialLoadPosition, true, MoveZWashBin, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_ReagentMix, 1147392, false, 0, true, DEFAULT_STEPPER_MOTOR_POSITION_ReagentMixPosition, false, 0, true, MoveZWashBin, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_VialLock, 1147392, false, 0, false, 0, true, DEFAULT_STEPPER_MOTOR_POSITION_VialLockPosition, true, MoveZWashBin, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_CannulaChange, 1147392, false, 0, true, 1140000, true, DEFAULT_STEPPER_MOTOR_POSITION_VialLoadPosition, false, 0, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_ShutdownLock, 1147392, false, 0, false, 0, false, 0, true, 0, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_Normal, WashBinPos, false, 0, true, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, true, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, true, MoveZWashBin, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_ReagentLoad, WashBinPos, false, 0, true, DEFAULT_STEPPER_MOTOR_POSITION_ReagentLoadPosition, true, DEFAULT_STEPPER_MOTOR_POSITION_VialLoadPosition, true, MoveZWashBin, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_VialLoad, WashBinPos, false, 0, false, 0, true, DEFAULT_STEPPER_MOTOR_POSITION_VialLoadPosition, true, MoveZWashBin, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_ReagentMix, WashBinPos, false, 0, true, DEFAULT_STEPPER_MOTOR_POSITION_ReagentMixPosition, false, 0, true, MoveZWashBin, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_VialLock, WashBinPos, false, 0, false, 0, true, DEFAULT_STEPPER_MOTOR_POSITION_VialLockPosition, true, MoveZWashBin, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_CannulaChange, WashBinPos, false, 0, true, DEFAULT_STEPPER_MOTOR_POSITION_ReagentLoadPosition, true, DEFAULT_STEPPER_MOTOR_POSITION_VialLoadPosition, false, 0, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_ShutdownLock, SHUTDOWN_LOCK_POS_ISCUS, false, 0, false, 0, false, 0, true, 0, false, 0, false, 0);
                         break;
 
 
@@ -488,14 +488,14 @@ namespace MILEDEX.DatabaseAdminCe
                     // classic variant adds VialLock instead.
                     case ISCUSHardwareVersion.ForIscus_Swe_Completed:
                     case ISCUSHardwareVersion.ForIscus_NoHatch_Read:
-                        AddXYZPosition_Special(XYZPositionName_Normal, WashBinPos_FORSCUS, false, 0, true, VIAL_ANALYSIS_POSITION_FORSCUS, true, HATCH_CLOSE_POSITION_FORSCUS, true, 205000, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_ReagentLoad, WashBinPos_FORSCUS, false, 0, true, 1140000, true, HATCH_OPEN_POSITION_FORSCUS, true, 205000, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_VialLoad, WashBinPos_FORSCUS, false, 0, true, VIAL_LOAD_POSITION_FORSCUS, true, HATCH_OPEN_POSITION_FORSCUS, true, 205000, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_ReagentAnalysis, WashBinPos_FORSCUS, false, 0, true, 1125000, true, HATCH_CLOSE_POSITION_FORSCUS, true, 205000, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_VialAnalysis, WashBinPos_FORSCUS, false, 0, true, VIAL_ANALYSIS_POSITION_FORSCUS, true, HATCH_CLOSE_POSITION_FORSCUS, true, 205000, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_ReagentMix, WashBinPos_FORSCUS, false, 0, true, REAGENT_MIX_POSITION_FORSCUS, true, HATCH_CLOSE_POSITION_FORSCUS, true, 205000, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_CannulaChange, REAGENT4POS_FORSCUS, false, 0, true, 1140000, true, HATCH_OPEN_POSITION_FORSCUS, true, 0, false, 0, false, 0);
-                        AddXYZPosition_Special(XYZPositionName_ShutdownLock, 1242368, false, 0, false, 0, false, 0, true, 0, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_Normal, WashBinPos_FORSCUS, false, 0, true, VIAL_ANALYSIS_POSITION_FORSCUS, true, HATCH_CLOSE_POSITION_FORSCUS, true, MoveZWashBin_FORSCUS, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_ReagentLoad, WashBinPos_FORSCUS, false, 0, true, REAGENT_LOAD_POSITION_FORSCUS, true, HATCH_OPEN_POSITION_FORSCUS, true, MoveZWashBin_FORSCUS, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_VialLoad, WashBinPos_FORSCUS, false, 0, true, VIAL_LOAD_POSITION_FORSCUS, true, HATCH_OPEN_POSITION_FORSCUS, true, MoveZWashBin_FORSCUS, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_ReagentAnalysis, WashBinPos_FORSCUS, false, 0, true, REAGENT_ANALYSIS_POSITION_FORSCUS, true, HATCH_CLOSE_POSITION_FORSCUS, true, MoveZWashBin_FORSCUS, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_VialAnalysis, WashBinPos_FORSCUS, false, 0, true, VIAL_ANALYSIS_POSITION_FORSCUS, true, HATCH_CLOSE_POSITION_FORSCUS, true, MoveZWashBin_FORSCUS, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_ReagentMix, WashBinPos_FORSCUS, false, 0, true, REAGENT_MIX_POSITION_FORSCUS, true, HATCH_CLOSE_POSITION_FORSCUS, true, MoveZWashBin_FORSCUS, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_CannulaChange, REAGENT4POS_FORSCUS, false, 0, true, REAGENT_LOAD_POSITION_FORSCUS, true, HATCH_OPEN_POSITION_FORSCUS, true, 0, false, 0, false, 0);
+                        AddXYZPosition_Special(XYZPositionName_ShutdownLock, SHUTDOWN_LOCK_POS_FORSCUS, false, 0, false, 0, false, 0, true, 0, false, 0, false, 0);
                         break;
                 }
 
@@ -503,28 +503,28 @@ namespace MILEDEX.DatabaseAdminCe
                 switch (hwVersion)
                 {
                     case ISCUSHardwareVersion.Iscus_Classic:
-                        AddRackHolder(0, serialNo, 0, false, 0, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_Normal)); // do not swap position with RackHolder 2, used in ProgMgrDE.
+                        AddRackHolder(RACK_HOLDER_CODE_WASHBIN, serialNo, 0, false, 0, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_Normal)); // do not swap position with RackHolder 2, used in ProgMgrDE.
                         //for reagent rack only
-                        AddXYZPosition_Special("Above washbin", 1147392, false, 0, false, 0, false, 0, true, 14080, false, 0, false, 0);
+                        AddXYZPosition_Special("Above washbin", WashBinPos, false, 0, false, 0, false, 0, true, MoveZWashBinAboveWashbin, false, 0, false, 0);
                         // The new position's index is read back by name right after the insert and
                         // stored on the machine row. Renaming "Above washbin" here would break the
                         // lookup.
                         int indexAboveWashBinStepperMotorPos = GetXYZPositionFromName("Above washbin");
                         UpdateMachine(serialNo, Machine_AboveWashbinPosition_nullable, SqlDbType.Int, indexAboveWashBinStepperMotorPos);
-                        AddXYZPosition_Special("Washbin", 1147392, false, 0, false, 0, false, 0, true, MoveZWashBin, false, 0, false, 0);
+                        AddXYZPosition_Special("Washbin", WashBinPos, false, 0, false, 0, false, 0, true, MoveZWashBin, false, 0, false, 0);
                         int indexWashBinStepperMotorPos = GetXYZPositionFromName("Washbin");
                         UpdateMachine(serialNo, Machine_WashbinPosition_nullable, SqlDbType.Int, indexWashBinStepperMotorPos);
                         break;
                     case ISCUSHardwareVersion.ForIscus_Swe_Completed:
                     case ISCUSHardwareVersion.ForIscus_NoHatch_Read:
-                        AddRackHolder(0, serialNo, 0, false, 0, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_ReagentAnalysis)); // do not swap position with RackHolder 2, used in ProgMgrDE. 
+                        AddRackHolder(RACK_HOLDER_CODE_WASHBIN, serialNo, 0, false, 0, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_ReagentAnalysis)); // do not swap position with RackHolder 2, used in ProgMgrDE. 
                         //for reagent rack only
-                        AddXYZPosition_Special("Above washbin", WashBinPos_FORSCUS, false, 0, false, 0, false, 0, true, 24000, false, 0, false, 0);
+                        AddXYZPosition_Special("Above washbin", WashBinPos_FORSCUS, false, 0, false, 0, false, 0, true, MoveZWashBinAboveWashbin_FORSCUS, false, 0, false, 0);
                         // This reuses the variables declared in the classic case. All sections of
                         // a switch share one scope, so each section assigns them before use.
                         indexAboveWashBinStepperMotorPos = GetXYZPositionFromName("Above washbin");
                         UpdateMachine(serialNo, Machine_AboveWashbinPosition_nullable, SqlDbType.Int, indexAboveWashBinStepperMotorPos);
-                        AddXYZPosition_Special("Washbin", WashBinPos_FORSCUS, false, 0, false, 0, false, 0, true, 205000, false, 0, false, 0);
+                        AddXYZPosition_Special("Washbin", WashBinPos_FORSCUS, false, 0, false, 0, false, 0, true, MoveZWashBin_FORSCUS, false, 0, false, 0);
                         indexWashBinStepperMotorPos = GetXYZPositionFromName("Washbin");
                         UpdateMachine(serialNo, Machine_WashbinPosition_nullable, SqlDbType.Int, indexWashBinStepperMotorPos);
                         break;
@@ -532,11 +532,11 @@ namespace MILEDEX.DatabaseAdminCe
                 switch (hwVersion)
                 {
                     case ISCUSHardwareVersion.Iscus_Classic:
-                        AddRackHolder(1, serialNo, 1, true, 1000, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_Normal));
+                        AddRackHolder(RACK_HOLDER_CODE_REAGENT, serialNo, 1, true, DEFAULT_SPEED_REAGENT_HOLDER_ISCUS, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_Normal));
                         break;
                     case ISCUSHardwareVersion.ForIscus_Swe_Completed:
                     case ISCUSHardwareVersion.ForIscus_NoHatch_Read:
-                        AddRackHolder(1, serialNo, 1, true, 1000, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_ReagentAnalysis));
+                        AddRackHolder(RACK_HOLDER_CODE_REAGENT, serialNo, 1, true, DEFAULT_SPEED_REAGENT_HOLDER_FORSCUS, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_ReagentAnalysis));
                         break;
                 }
                 switch (hwVersion)
@@ -545,14 +545,14 @@ namespace MILEDEX.DatabaseAdminCe
                         // The vial rack type and its positions are added inside the variant
                         // switch. The classic variant gets three vial places plus one control
                         // place, and the ForIscus variants get sixteen vial places.
-                        AddRackHolder(2, serialNo, 2, false, 1000, GetXYZPositionFromName(XYZPositionName_VialLoad), GetXYZPositionFromName(XYZPositionName_VialLock), GetXYZPositionFromName(XYZPositionName_Normal));
+                        AddRackHolder(RACK_HOLDER_CODE_VIAL, serialNo, 2, false, DEFAULT_SPEED_VIAL_HOLDER_ISCUS, GetXYZPositionFromName(XYZPositionName_VialLoad), GetXYZPositionFromName(XYZPositionName_VialLock), GetXYZPositionFromName(XYZPositionName_Normal));
                         //for vial rack only                        
                         AddRackType("Vial rack", false, true, RACK_TYPE_VIAL);
                         // pay attention: special xyz position with exactly same step position.  XZOffsetAdjustmentPosition's x position is VIAL POS 1. no care about going anywhere, firmware set's fixed position. Maybe only zero care again, lets go that way
-                        AddXYZPositionCannula_Vial_ISCUSClassic(XYZPositionName_Vial_1, VialPos1Pos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, 14080, 1);
-                        AddXYZPositionCannula_Vial_ISCUSClassic(XYZPositionName_Vial_2, VialPos2Pos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, 14080, 2);
-                        AddXYZPositionCannula_Vial_ISCUSClassic(XYZPositionName_Vial_3, VialPos3Pos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, 14080, 3);
-                        AddXYZPositionCannula_Vial_ISCUSClassic(XYZPositionName_Control_1, ControlPos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, 14080, 4);
+                        AddXYZPositionCannula_Vial_ISCUSClassic(XYZPositionName_Vial_1, VialPos1Pos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, MoveZVial, 1);
+                        AddXYZPositionCannula_Vial_ISCUSClassic(XYZPositionName_Vial_2, VialPos2Pos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, MoveZVial, 2);
+                        AddXYZPositionCannula_Vial_ISCUSClassic(XYZPositionName_Vial_3, VialPos3Pos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, MoveZVial, 3);
+                        AddXYZPositionCannula_Vial_ISCUSClassic(XYZPositionName_Control_1, ControlPos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, MoveZVial, 4);
                         AddVialLocation(false, RACK_TYPE_VIAL, GetXYZPositionFromName(XYZPositionName_Vial_1));
                         AddVialLocation(false, RACK_TYPE_VIAL, GetXYZPositionFromName(XYZPositionName_Vial_2));
                         AddVialLocation(false, RACK_TYPE_VIAL, GetXYZPositionFromName(XYZPositionName_Vial_3));
@@ -560,32 +560,32 @@ namespace MILEDEX.DatabaseAdminCe
                         // sample vials pass false.
                         AddVialLocation(true, RACK_TYPE_VIAL, GetXYZPositionFromName(XYZPositionName_Control_1));
                         // there is only one vial cage, thus there is no config combo for the cage positions and thus there are no cage records in the config table. For software's sake they will be assigned special position on frm load if not assigend yet.
-                        UpdateRackHolder(2, RACK_TYPE_VIAL, 0);
+                        UpdateRackHolder(RACK_HOLDER_CODE_VIAL, RACK_TYPE_VIAL, 0);
                         break;
                     case ISCUSHardwareVersion.ForIscus_Swe_Completed:
                     case ISCUSHardwareVersion.ForIscus_NoHatch_Read:
                         // On ForIscus, rack holder 2 uses ReagentMix as its second position where
                         // the classic variant uses VialLock.
-                        AddRackHolder(2, serialNo, 1, false, 1000, GetXYZPositionFromName(XYZPositionName_VialLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_VialAnalysis));
+                        AddRackHolder(RACK_HOLDER_CODE_VIAL, serialNo, 1, false, DEFAULT_SPEED_VIAL_HOLDER_FORSCUS, GetXYZPositionFromName(XYZPositionName_VialLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_VialAnalysis));
                         //for vial rack only
                         AddRackType("Vial rack FORSCUS", false, true, RACK_TYPE_VIAL);
                         // pay attention: special xyz position with exactly same step position. Not used as a vial position, only for service at the XZOffsetAdjustmentPosition position
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_1_FORSCUS, 1475840, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 1);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_2_FORSCUS, VIALPOS2POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 2);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_3_FORSCUS, VIALPOS3POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 3);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_4_FORSCUS, VIALPOS4POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 4);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_5_FORSCUS, VIALPOS5POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 5);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_6_FORSCUS, VIALPOS6POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 6);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_7_FORSCUS, VIALPOS7POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 7);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_8_FORSCUS, VIALPOS8POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 8);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_9_FORSCUS, VIALPOS9POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 9);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_10_FORSCUS, VIALPOS10POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 10);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_11_FORSCUS, VIALPOS11POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 11);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_12_FORSCUS, VIALPOS12POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 12);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_13_FORSCUS, VIALPOS13POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 13);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_14_FORSCUS, VIALPOS14POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 14);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_15_FORSCUS, VIALPOS15POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 15);
-                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_16_FORSCUS, VIALPOS16POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, GUID_SQL_SIZE);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_1_FORSCUS, VIALPOS1POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 1);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_2_FORSCUS, VIALPOS2POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 2);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_3_FORSCUS, VIALPOS3POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 3);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_4_FORSCUS, VIALPOS4POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 4);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_5_FORSCUS, VIALPOS5POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 5);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_6_FORSCUS, VIALPOS6POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 6);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_7_FORSCUS, VIALPOS7POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 7);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_8_FORSCUS, VIALPOS8POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 8);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_9_FORSCUS, VIALPOS9POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 9);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_10_FORSCUS, VIALPOS10POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 10);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_11_FORSCUS, VIALPOS11POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 11);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_12_FORSCUS, VIALPOS12POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 12);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_13_FORSCUS, VIALPOS13POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 13);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_14_FORSCUS, VIALPOS14POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 14);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_15_FORSCUS, VIALPOS15POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 15);
+                        AddXYZPositionCannula_Reagent_Vial(XYZPositionName_Vial_16_FORSCUS, VIALPOS16POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 16);
                         AddVialLocation(false, RACK_TYPE_VIAL, GetXYZPositionFromName(XYZPositionName_Vial_1_FORSCUS));
                         AddVialLocation(false, RACK_TYPE_VIAL, GetXYZPositionFromName(XYZPositionName_Vial_2_FORSCUS));
                         AddVialLocation(false, RACK_TYPE_VIAL, GetXYZPositionFromName(XYZPositionName_Vial_3_FORSCUS));
@@ -603,16 +603,16 @@ namespace MILEDEX.DatabaseAdminCe
                         AddVialLocation(false, RACK_TYPE_VIAL, GetXYZPositionFromName(XYZPositionName_Vial_15_FORSCUS));
                         AddVialLocation(false, RACK_TYPE_VIAL, GetXYZPositionFromName(XYZPositionName_Vial_16_FORSCUS));
                         // there is only one vial cage, thus there is no config combo for the cage positions and thus there are no cage records in the config table. For software's sake they will be assigned special position on frm load if not assigend yet.
-                        UpdateRackHolder(2, RACK_TYPE_VIAL, 0);
+                        UpdateRackHolder(RACK_HOLDER_CODE_VIAL, RACK_TYPE_VIAL, 0);
                         break;
                 }
                 if (hwVersion == ISCUSHardwareVersion.Iscus_Classic)
                 {
-                    AddRackHolder(3, serialNo, 1, false, 1000, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_Normal));
+                    AddRackHolder(RACK_HOLDER_CODE_CUSTOM_REAGENT, serialNo, 1, false, DEFAULT_SPEED_REAGENT_HOLDER_ISCUS, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_Normal));
                 }
                 else
                 {
-                    AddRackHolder(3, serialNo, 1, false, 1000, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_ReagentAnalysis));
+                    AddRackHolder(RACK_HOLDER_CODE_CUSTOM_REAGENT, serialNo, 1, false, DEFAULT_SPEED_REAGENT_HOLDER_FORSCUS, GetXYZPositionFromName(XYZPositionName_ReagentLoad), GetXYZPositionFromName(XYZPositionName_ReagentMix), GetXYZPositionFromName(XYZPositionName_ReagentAnalysis));
                 }
                 //for reagent rack only
                 AddRackType("Custom reagent rack", false, true, RACK_TYPE_CUSTOM_RACK);
@@ -622,78 +622,78 @@ namespace MILEDEX.DatabaseAdminCe
                         // Both variants define Reagent1 to Reagent5, Calibrator1 and their Pierce
                         // positions under the same names. That lets the bottle positions below
                         // resolve them without a variant check.
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent1, Reagent1Pos, 1125000, MoveZReagent, 1);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent2, Reagent2Pos, 1125000, MoveZReagent, 2);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent3, Reagent3Pos, 1125000, MoveZReagent, 3);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent4, Reagent4Pos, 1125000, MoveZReagent, 4);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent5, Reagent5Pos, 1125000, MoveZReagent, 5);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Calibrator1, CalibratorPos, 1125000, MoveZCalibrator, 6);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent1Pierce, Reagent1PosPierce, 1125000, 37320, 1);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent2Pierce, Reagent2PosPierce, 1125000, 37320, 2);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent3Pierce, Reagent3PosPierce, 1125000, 37320, 3);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent4Pierce, Reagent4PosPierce, 1125000, 37320, 4);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent5Pierce, Reagent5PosPierce, 1125000, 37320, 5);
-                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Calibrator1Pierce, CalibratorPosPierce, 1125000, 37320, 6);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent1, Reagent1Pos, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagent, 1);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent2, Reagent2Pos, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagent, 2);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent3, Reagent3Pos, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagent, 3);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent4, Reagent4Pos, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagent, 4);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent5, Reagent5Pos, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagent, 5);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Calibrator1, CalibratorPos, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZCalibrator, 6);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent1Pierce, Reagent1PosPierce, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagentPierce, 1);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent2Pierce, Reagent2PosPierce, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagentPierce, 2);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent3Pierce, Reagent3PosPierce, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagentPierce, 3);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent4Pierce, Reagent4PosPierce, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagentPierce, 4);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Reagent5Pierce, Reagent5PosPierce, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZReagentPierce, 5);
+                        AddXYZPositionCannula_Reagent_ISCUSClassic(XYZPositionName_Calibrator1Pierce, CalibratorPosPierce, DEFAULT_STEPPER_MOTOR_POSITION_ReagentAnalysisPosition, MoveZCalibratorPierce, 6);
                         break;
                     case ISCUSHardwareVersion.ForIscus_Swe_Completed:
                     case ISCUSHardwareVersion.ForIscus_NoHatch_Read:
                         //for reagent rack only, for ForIscus
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent1, 1475840, 1125000, 205000, 1);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent2, REAGENT2POS_FORSCUS, 1125000, 205000, 2);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent3, REAGENT3POS_FORSCUS, 1125000, 205000, 3);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent4, REAGENT4POS_FORSCUS, 1125000, 205000, 4);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent5, 1242368, 1125000, 205000, 5);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Calibrator1, CALIBRATORPOS_FORSCUS, 1125000, 155160, 6);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_ExtraBottlePosition1, EXTRABOTTLEPOS1, 1125000, 155160, 7);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_ExtraBottlePosition2, EXTRABOTTLEPOS2, 1125000, 155160, 8);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent1Pierce, REAGENT1POSPIERCE_FORSCUS, 1125000, 74640, 1);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent2Pierce, REAGENT2POSPIERCE_FORSCUS, 1125000, 74640, 2);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent3Pierce, REAGENT3POSPIERCE_FORSCUS, 1125000, 74640, 3);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent4Pierce, REAGENT4POSPIERCE_FORSCUS, 1125000, 74640, 4);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent5Pierce, REAGENT5POSPIERCE_FORSCUS, 1125000, 74640, 5);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Calibrator1Pierce, CALIBRATORPOSPIERCE_FORSCUS, 1125000, 74640, 6);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_ExtraBottlePosition1Pierce, EXTRABOTTLEPOS1PIERCE, 1125000, 74640, 7);
-                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_ExtraBottlePosition2Pierce, EXTRABOTTLEPOS2PIERCE, 1125000, 74640, 8);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent1, REAGENT1POS_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENT_FORSCUS, 1);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent2, REAGENT2POS_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENT_FORSCUS, 2);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent3, REAGENT3POS_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENT_FORSCUS, 3);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent4, REAGENT4POS_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENT_FORSCUS, 4);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent5, REAGENT5POS_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENT_FORSCUS, 5);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Calibrator1, CALIBRATORPOS_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZCALIBRATOR_FORSCUS, 6);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_ExtraBottlePosition1, EXTRABOTTLEPOS1, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZCALIBRATOR_FORSCUS, 7);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_ExtraBottlePosition2, EXTRABOTTLEPOS2, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZCALIBRATOR_FORSCUS, 8);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent1Pierce, REAGENT1POSPIERCE_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENTPIERCE_FORSCUS, 1);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent2Pierce, REAGENT2POSPIERCE_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENTPIERCE_FORSCUS, 2);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent3Pierce, REAGENT3POSPIERCE_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENTPIERCE_FORSCUS, 3);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent4Pierce, REAGENT4POSPIERCE_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENTPIERCE_FORSCUS, 4);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Reagent5Pierce, REAGENT5POSPIERCE_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZREAGENTPIERCE_FORSCUS, 5);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_Calibrator1Pierce, CALIBRATORPOSPIERCE_FORSCUS, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZCALIBRATORPIERCE_FORSCUS, 6);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_ExtraBottlePosition1Pierce, EXTRABOTTLEPOS1PIERCE, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZCALIBRATORPIERCE_FORSCUS, 7);
+                        AddXYZPositionCannula_Reagent_Bottle(XYZPositionName_ExtraBottlePosition2Pierce, EXTRABOTTLEPOS2PIERCE, REAGENT_ANALYSIS_POSITION_FORSCUS, MOVEZCALIBRATORPIERCE_FORSCUS, 8);
                         break;
                 }
 
                 // Each bottle links a normal position with its Pierce position. The last argument
                 // counts down from 15 for bottle 1 to 10 for bottle 6, and the rack type links
                 // below repeat the same numbers.
-                AddBottlePosition(1, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), 15);
-                AddBottlePosition(2, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), 14);
-                AddBottlePosition(3, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), 13);
-                AddBottlePosition(4, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent4), GetXYZPositionFromName(XYZPositionName_Reagent4Pierce), 12);
-                AddBottlePosition(5, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent5), GetXYZPositionFromName(XYZPositionName_Reagent5Pierce), 11);
-                AddBottlePosition(6, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 10);
+                AddBottlePosition(1, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), PRIORITY_POSITION_1_ReagentSet);
+                AddBottlePosition(2, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), PRIORITY_POSITION_2_ReagentSet);
+                AddBottlePosition(3, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), PRIORITY_POSITION_3_ReagentSet);
+                AddBottlePosition(4, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent4), GetXYZPositionFromName(XYZPositionName_Reagent4Pierce), PRIORITY_POSITION_4_ReagentSet);
+                AddBottlePosition(5, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Reagent5), GetXYZPositionFromName(XYZPositionName_Reagent5Pierce), PRIORITY_POSITION_5_ReagentSet);
+                AddBottlePosition(6, RACK_TYPE_CUSTOM_RACK, 0, true, GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), PRIORITY_POSITION_6_ReagentSet);
                 // The extra bottles are guarded because their named positions exist only on
                 // ForIscus hardware. They are added with false where bottles 1 to 6 use true.
                 if (hwVersion != ISCUSHardwareVersion.Iscus_Classic)
                 {
-                    AddBottlePosition(7, RACK_TYPE_CUSTOM_RACK, 0, false, GetXYZPositionFromName(XYZPositionName_ExtraBottlePosition1), GetXYZPositionFromName(XYZPositionName_ExtraBottlePosition1Pierce), 9);
-                    AddBottlePosition(8, RACK_TYPE_CUSTOM_RACK, 0, false, GetXYZPositionFromName(XYZPositionName_ExtraBottlePosition2), GetXYZPositionFromName(XYZPositionName_ExtraBottlePosition2Pierce), 8);
+                    AddBottlePosition(7, RACK_TYPE_CUSTOM_RACK, 0, false, GetXYZPositionFromName(XYZPositionName_ExtraBottlePosition1), GetXYZPositionFromName(XYZPositionName_ExtraBottlePosition1Pierce), PRIORITY_POSITION_7_Extra);
+                    AddBottlePosition(8, RACK_TYPE_CUSTOM_RACK, 0, false, GetXYZPositionFromName(XYZPositionName_ExtraBottlePosition2), GetXYZPositionFromName(XYZPositionName_ExtraBottlePosition2Pierce), PRIORITY_POSITION_8_Extra);
                 }
                 // This runs after all bottle positions exist, and ties rack holder 3 to the custom
                 // rack type.
-                UpdateRackHolder(3, RACK_TYPE_CUSTOM_RACK, 0);
+                UpdateRackHolder(RACK_HOLDER_CODE_CUSTOM_REAGENT, RACK_TYPE_CUSTOM_RACK, 0);
                 switch (hwVersion)
                 {
                     case ISCUSHardwareVersion.Iscus_Classic:
                         //This position can be changed using Service tech
-                        AddXYZPositionCannula_Vial_ISCUSClassic("XZOffsetAdjustmentPosition", VialPos1Pos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, 14080, 1);
+                        AddXYZPositionCannula_Vial_ISCUSClassic("XZOffsetAdjustmentPosition", VialPos1Pos, DEFAULT_STEPPER_MOTOR_POSITION_VialAnalysisPosition, MoveZVial, 1);
                         break;
                     case ISCUSHardwareVersion.ForIscus_Swe_Completed:
                     case ISCUSHardwareVersion.ForIscus_NoHatch_Read:
                         //This position can be changed using Service tech
-                        AddXYZPositionCannula_Reagent_Vial("XZOffsetAdjustmentPosition", 1475840, VIAL_ANALYSIS_POSITION_FORSCUS, 24000, 1);
+                        AddXYZPositionCannula_Reagent_Vial("XZOffsetAdjustmentPosition", VIALPOS1POS_FORSCUS, VIAL_ANALYSIS_POSITION_FORSCUS, MOVEZVIAL_FORSCUS, 1);
                         break;
                 }
                 //type
-                AddRackType("Production rack", true, true, 0);
+                AddRackType("Production rack", true, true, RACK_TYPE_PRODUCTION);
                 // Service composites refer to reagent positions by name. They also refer to
                 // reagent, composite and calibrator names, so those must already exist.
-                AddServiceCompositeType("Amidoblack", 0, GetXYZPositionFromName(XYZPositionName_Reagent1), "Amidoblack", "", "", AUTO_CONTROL_SAMPLE_CAPACITY); // 1500DE for 20 cycles.
-                AddServiceCompositeType("NO2", 0, GetXYZPositionFromName(XYZPositionName_Reagent2), "NO2", "", "", AUTO_CONTROL_SAMPLE_CAPACITY); // 1500DE for 20 cycles. 
+                AddServiceCompositeType(PRODUCTION_TYPE_Amidoblack, 0, GetXYZPositionFromName(XYZPositionName_Reagent1), PRODUCTION_TYPE_Amidoblack, "", "", AUTO_CONTROL_SAMPLE_CAPACITY); // 1500DE for 20 cycles.
+                AddServiceCompositeType(PRODUCTION_TYPE_NO2, 0, GetXYZPositionFromName(XYZPositionName_Reagent2), PRODUCTION_TYPE_NO2, "", "", AUTO_CONTROL_SAMPLE_CAPACITY); // 1500DE for 20 cycles. 
                 AddServiceCompositeType(PRODUCTION_TYPE_H2O, 0, GetXYZPositionFromName(XYZPositionName_Reagent3), PRODUCTION_TYPE_H2O, "", "", AUTO_CONTROL_SAMPLE_CAPACITY); // 1500DE for 20 cycles.
                 AddServiceCompositeType(PRODUCTION_TYPE_GlucoseReag, 0, GetXYZPositionFromName(XYZPositionName_Reagent4), PRODUCTION_TYPE_GlucoseReag, "GlucoseReagent", "GlucoseReagentComposite", AUTO_CONTROL_SAMPLE_CAPACITY); // 40 uL for 20 cycles.
                 AddServiceCompositeType(PRODUCTION_TYPE_H2O_limited, 0, GetXYZPositionFromName(XYZPositionName_Reagent5), PRODUCTION_TYPE_H2O_limited, "", "", AUTO_CONTROL_SAMPLE_CAPACITY); // 1500DE for 20 cycles.
@@ -705,41 +705,41 @@ namespace MILEDEX.DatabaseAdminCe
                 AddServiceCompositeType("NitricAcid", RACK_TYPE_CLEANING, GetXYZPositionFromName(XYZPositionName_Reagent1), "CleaningFluid", "NitricAcid", "", AUTO_CONTROL_SAMPLE_CAPACITY); // measured per day. 0.1mL/day.
 
                 //AVT_Reagent_Rack_Type 1
-                AddRackType("Reagent Set A", false, false, 1);
+                AddRackType("Reagent Set A", false, false, RACK_TYPE_SET_A);
                 // The first argument is the type number passed to AddRackType just above. The
                 // position names and the last number match the bottle positions added earlier.
-                AddRackTypeReagentCompositeTypeLnk(1, "GlucoseReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), 15);
-                AddRackTypeReagentCompositeTypeLnk(1, "LactateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), 14);
-                AddRackTypeReagentCompositeTypeLnk(1, "PyruvateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), 13);
-                AddRackTypeReagentCompositeTypeLnk(1, "GlycerolReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent4), GetXYZPositionFromName(XYZPositionName_Reagent4Pierce), 12);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_A, "GlucoseReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), GLUCOSE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_A, "LactateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), LACTATE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_A, "PyruvateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), PYRUVATE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_A, "GlycerolReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent4), GetXYZPositionFromName(XYZPositionName_Reagent4Pierce), GLYCEROL_PRIORITY);
                 // The calibrator link passes 0 as its last value, while bottle 6 was given 10.
-                AddRackTypeCalibratorTypeLnk(1, "Calibrator1", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 0);
+                AddRackTypeCalibratorTypeLnk(RACK_TYPE_SET_A, "Calibrator1", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 0);
                 //AVT_Reagent_Rack_Type 2
-                AddRackType("Reagent Set B", false, false, 2);
-                AddRackTypeReagentCompositeTypeLnk(2, "GlucoseReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), 15);
-                AddRackTypeReagentCompositeTypeLnk(2, "LactateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), 14);
-                AddRackTypeReagentCompositeTypeLnk(2, "PyruvateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), 13);
-                AddRackTypeReagentCompositeTypeLnk(2, "GlycerolReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent4), GetXYZPositionFromName(XYZPositionName_Reagent4Pierce), 12);
+                AddRackType("Reagent Set B", false, false, RACK_TYPE_SET_B);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_B, "GlucoseReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), GLUCOSE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_B, "LactateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), LACTATE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_B, "PyruvateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), PYRUVATE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_B, "GlycerolReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent4), GetXYZPositionFromName(XYZPositionName_Reagent4Pierce), GLYCEROL_PRIORITY);
                 // Only Set B includes the glutamate composite, at the Reagent5 position.
-                AddRackTypeReagentCompositeTypeLnk(2, "GlutamateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent5), GetXYZPositionFromName(XYZPositionName_Reagent5Pierce), 11);
-                AddRackTypeCalibratorTypeLnk(2, "Calibrator1", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 0);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_B, "GlutamateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent5), GetXYZPositionFromName(XYZPositionName_Reagent5Pierce), GLUTAMATE_PRIORITY);
+                AddRackTypeCalibratorTypeLnk(RACK_TYPE_SET_B, "Calibrator1", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 0);
                 //AVT_Reagent_Rack_Type 3
-                AddRackType("Reagent Set C", false, false, 3);
-                AddRackTypeReagentCompositeTypeLnk(3, "GlucoseReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), 15);
-                AddRackTypeReagentCompositeTypeLnk(3, "LactateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), 14);
-                AddRackTypeReagentCompositeTypeLnk(3, "PyruvateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), 13);
-                AddRackTypeCalibratorTypeLnk(3, "Calibrator1", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 0);
+                AddRackType("Reagent Set C", false, false, RACK_TYPE_SET_C);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_C, "GlucoseReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), GLUCOSE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_C, "LactateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), LACTATE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_C, "PyruvateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), PYRUVATE_PRIORITY);
+                AddRackTypeCalibratorTypeLnk(RACK_TYPE_SET_C, "Calibrator1", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 0);
 
                 //ReagentSetAC ReagentSetAMC
-                AddRackType("Reagent Set D", false, false, 4);
-                AddRackTypeReagentCompositeTypeLnk(4, "GlucoseReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), 15);
-                AddRackTypeReagentCompositeTypeLnk(4, "LactateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), 14);
-                AddRackTypeReagentCompositeTypeLnk(4, "PyruvateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), 13);
-                AddRackTypeCalibratorTypeLnk(4, "Calibrator1", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 0);
+                AddRackType("Reagent Set D", false, false, RACK_TYPE_SET_D);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_D, "GlucoseReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent1), GetXYZPositionFromName(XYZPositionName_Reagent1Pierce), GLUCOSE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_D, "LactateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent2), GetXYZPositionFromName(XYZPositionName_Reagent2Pierce), LACTATE_PRIORITY);
+                AddRackTypeReagentCompositeTypeLnk(RACK_TYPE_SET_D, "PyruvateReagentComposite", GetXYZPositionFromName(XYZPositionName_Reagent3), GetXYZPositionFromName(XYZPositionName_Reagent3Pierce), PYRUVATE_PRIORITY);
+                AddRackTypeCalibratorTypeLnk(RACK_TYPE_SET_D, "Calibrator1", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 0);
                 // Both auto controls share the Calibrator1 position with Calibrator1 in Set D.
                 // They pass 10 where Calibrator1 passes 0.
-                AddRackTypeCalibratorTypeLnk(4, "AutoControlLow", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 10);
-                AddRackTypeCalibratorTypeLnk(4, "AutoControlMedium", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), 10);
+                AddRackTypeCalibratorTypeLnk(RACK_TYPE_SET_D, "AutoControlLow", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), AUTO_CONTROL_PRIORITY);
+                AddRackTypeCalibratorTypeLnk(RACK_TYPE_SET_D, "AutoControlMedium", GetXYZPositionFromName(XYZPositionName_Calibrator1), GetXYZPositionFromName(XYZPositionName_Calibrator1Pierce), AUTO_CONTROL_PRIORITY);
 
 
                 // Major tests must exist before the minor tests that name them.
@@ -751,14 +751,14 @@ namespace MILEDEX.DatabaseAdminCe
 
                 // Each minor test refers to its major test by the same constant used above.
                 AddMinorTest(PRODUCTION_TEST_MAJOR_StrayLight, PRODUCTION_TEST_MINOR_StrayLight_Water, "Solvent blank before amido black/ before NO2");
-                AddMinorTest(PRODUCTION_TEST_MAJOR_StrayLight, "Amidoblack", "Amidoblack values");
-                AddMinorTest(PRODUCTION_TEST_MAJOR_StrayLight, "NO2", "NO2 values");
+                AddMinorTest(PRODUCTION_TEST_MAJOR_StrayLight, PRODUCTION_TEST_MINOR_StrayLight_AmidoBlack, "Amidoblack values");
+                AddMinorTest(PRODUCTION_TEST_MAJOR_StrayLight, PRODUCTION_TEST_MINOR_StrayLight_NO2, "NO2 values");
                 AddMinorTest(PRODUCTION_TEST_MAJOR_Repeatability, PRODUCTION_TEST_MINOR_Repeatability_NO205, "0.5µl from vial");
                 AddMinorTest(PRODUCTION_TEST_MAJOR_Repeatability, PRODUCTION_TEST_MINOR_Repeatability_NO202, "0.2µl from vial");
                 AddMinorTest(PRODUCTION_TEST_MAJOR_CarryOver, PRODUCTION_TEST_MINOR_CarryOver_05_NO2_H2O, "0.5 µl NO2 + H2O");
                 AddMinorTest(PRODUCTION_TEST_MAJOR_CarryOver, PRODUCTION_TEST_MINOR_CarryOver_H2O_H2O, PRODUCTION_TEST_MINOR_CarryOver_H2O_H2O);
                 AddMinorTest(PRODUCTION_TEST_MAJOR_CarryOver, PRODUCTION_TEST_MINOR_CarryOver_5_NO2_H2O, "5 µl NO2 + H2O");
-                AddMinorTest(PRODUCTION_TEST_MAJOR_Glucose, "Calibration", "Glucose Calibration");
+                AddMinorTest(PRODUCTION_TEST_MAJOR_Glucose, PRODUCTION_TEST_MINOR_Glucose_Calibration, "Glucose Calibration");
                 AddMinorTest(PRODUCTION_TEST_MAJOR_Glucose, PRODUCTION_TEST_MINOR_Glucose_Sample, PRODUCTION_TEST_MINOR_Glucose_Sample);
                 AddMinorTest(PRODUCTION_TEST_MAJOR_Cell_Repeatability, PRODUCTION_TEST_MINOR_Cell_Test, PRODUCTION_TEST_MINOR_Cell_Test);
                 /////////////////////////////

@@ -627,23 +627,23 @@ namespace MILEDEX.DatabaseAdminCe
             switch (calibratorType)
             {
                 case (uint)CalibratorType.One:                    
-                    UpdateCalibratorConcentration(PRODUCTION_TEST_MAJOR_Glucose, 5.55);
-                    UpdateCalibratorConcentration(@"Lactate", 2.5);
+                    UpdateCalibratorConcentration(PRODUCTION_TEST_MAJOR_Glucose, CALIBRATOR_GLUCOSE_CONCENTRATION);
+                    UpdateCalibratorConcentration(@"Lactate", CALIBRATOR_LACTATE_CONCENTRATION);
                     UpdateCalibratorConcentration(@"Pyruvate", CALIBRATOR_PYRUVATE_CONCENTRATION);
                     // Glycerol is stored as 475 and the others as small decimals, which fits with
                     // glycerol being reported in µmol/L while glucose and lactate use mmol/L.
-                    UpdateCalibratorConcentration(@"Glycerol", 475d);
+                    UpdateCalibratorConcentration(@"Glycerol", CALIBRATOR_GLYCEROL_CONCENTRATION);
                     UpdateCalibratorConcentration(@"Glutamate", CALIBRATOR_GLUTAMATE_CONCENTRATION);
-                    UpdateCalibratorConcentration(@"Urea", 13.3);
+                    UpdateCalibratorConcentration(@"Urea", CALIBRATOR_UREA_CONCENTRATION);
                     break;
                 
                 case (uint)CalibratorType.Two:
-                    UpdateCalibratorConcentration(PRODUCTION_TEST_MAJOR_Glucose, 5.55);
-                    UpdateCalibratorConcentration(@"Lactate", 2.5);
+                    UpdateCalibratorConcentration(PRODUCTION_TEST_MAJOR_Glucose, CALIBRATOR2_GLUCOSE_CONCENTRATION);
+                    UpdateCalibratorConcentration(@"Lactate", CALIBRATOR2_LACTATE_CONCENTRATION);
                     UpdateCalibratorConcentration(@"Pyruvate", CALIBRATOR2_PYRUVATE_CONCENTRATION);
-                    UpdateCalibratorConcentration(@"Glycerol", 475d);
+                    UpdateCalibratorConcentration(@"Glycerol", CALIBRATOR2_GLYCEROL_CONCENTRATION);
                     UpdateCalibratorConcentration(@"Glutamate", CALIBRATOR2_GLUTAMATE_CONCENTRATION);
-                    UpdateCalibratorConcentration(@"Urea", 13.3);
+                    UpdateCalibratorConcentration(@"Urea", CALIBRATOR2_UREA_CONCENTRATION);
                     break;
 
                 default:

@@ -27,34 +27,34 @@ namespace MILEDEX.DatabaseAdminCe
             {
                 case (uint)CalibratorType.One:
                     {
-                        UpdateCalibratorConstraints( "GlucoseReagent", XYZPositionName_Normal, 1.62162, 0.405405 );
-                        UpdateCalibratorConstraints( "GlucoseReagent", "PreClinical", 6.48649, 1.62162 );
-                        UpdateCalibratorConstraints( "LactateReagent", XYZPositionName_Normal, 1.28, 0.16 );
-                        UpdateCalibratorConstraints( "LactateReagent", "PreClinical", 2.56, 0.64 );
+                        UpdateCalibratorConstraints( "GlucoseReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glucose_Normal, RESPONSE_LIMIT_MIN_Glucose_Normal );
+                        UpdateCalibratorConstraints( "GlucoseReagent", "PreClinical", RESPONSE_LIMIT_MAX_Glucose_PreClinical, RESPONSE_LIMIT_MIN_Glucose_PreClinical );
+                        UpdateCalibratorConstraints( "LactateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Lactate_Normal, RESPONSE_LIMIT_MIN_Lactate_Normal );
+                        UpdateCalibratorConstraints( "LactateReagent", "PreClinical", RESPONSE_LIMIT_MAX_Lactate_PreClinical, RESPONSE_LIMIT_MIN_Lactate_PreClinical );
                         // This value must stay equal to the PreClinical lower bound on the next
                         // line, or the two pyruvate ranges for calibrator one stop meeting.
-                        UpdateCalibratorConstraints( "PyruvateReagent", XYZPositionName_Normal, 0.0096, RESPONSE_LIMIT_MIN_Pyruvate_Normal );
-                        UpdateCalibratorConstraints( "PyruvateReagent", "PreClinical", RESPONSE_LIMIT_MAX_Pyruvate_PreClinical, 0.0096 );
-                        UpdateCalibratorConstraints( "GlycerolReagent", XYZPositionName_Normal, 0.012632, 0.0031579 );
-                        UpdateCalibratorConstraints( "GlycerolReagent", "PreClinical", 0.0505263, 0.012632 );
+                        UpdateCalibratorConstraints( "PyruvateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Pyruvate_Normal, RESPONSE_LIMIT_MIN_Pyruvate_Normal );
+                        UpdateCalibratorConstraints( "PyruvateReagent", "PreClinical", RESPONSE_LIMIT_MAX_Pyruvate_PreClinical, RESPONSE_LIMIT_MIN_Pyruvate_PreClinical );
+                        UpdateCalibratorConstraints( "GlycerolReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glycerol_Normal, RESPONSE_LIMIT_MIN_Glycerol_Normal );
+                        UpdateCalibratorConstraints( "GlycerolReagent", "PreClinical", RESPONSE_LIMIT_MAX_Glycerol_PreClinical, RESPONSE_LIMIT_MIN_Glycerol_PreClinical );
                         UpdateCalibratorConstraints( "GlutamateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glutamate_Normal, RESPONSE_LIMIT_MIN_Glutamate_Normal );
-                        UpdateCalibratorConstraints( "UreaReagent", XYZPositionName_Normal, 0.22556, 0.037594 );
+                        UpdateCalibratorConstraints( "UreaReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Urea_Normal, RESPONSE_LIMIT_MIN_Urea_Normal );
                     }
                     break;
                 case (uint)CalibratorType.Two:
                     {
-                        UpdateCalibratorConstraints( "GlucoseReagent", XYZPositionName_Normal, 1.62162, 0.405405 );
-                        UpdateCalibratorConstraints( "GlucoseReagent", "PreClinical", 6.48649, 1.62162 );
-                        UpdateCalibratorConstraints( "LactateReagent", XYZPositionName_Normal, 1.28, 0.16 );
-                        UpdateCalibratorConstraints( "LactateReagent", "PreClinical", 2.56, 0.64 );
+                        UpdateCalibratorConstraints( "GlucoseReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Glucose_Normal, RESPONSE2_LIMIT_MIN_Glucose_Normal );
+                        UpdateCalibratorConstraints( "GlucoseReagent", "PreClinical", RESPONSE2_LIMIT_MAX_Glucose_PreClinical, RESPONSE2_LIMIT_MIN_Glucose_PreClinical );
+                        UpdateCalibratorConstraints( "LactateReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Lactate_Normal, RESPONSE2_LIMIT_MIN_Lactate_Normal );
+                        UpdateCalibratorConstraints( "LactateReagent", "PreClinical", RESPONSE2_LIMIT_MAX_Lactate_PreClinical, RESPONSE2_LIMIT_MIN_Lactate_PreClinical );
                         // This value must stay equal to the PreClinical lower bound on the next
                         // line, or the two pyruvate ranges for calibrator two stop meeting.
-                        UpdateCalibratorConstraints( "PyruvateReagent", XYZPositionName_Normal, 0.0038399999999999997, RESPONSE2_LIMIT_MIN_Pyruvate_Normal );
-                        UpdateCalibratorConstraints( "PyruvateReagent", "PreClinical", RESPONSE2_LIMIT_MAX_Pyruvate_PreClinical, 0.0038399999999999997 );
-                        UpdateCalibratorConstraints( "GlycerolReagent", XYZPositionName_Normal, 0.012632, 0.0031579 );
-                        UpdateCalibratorConstraints( "GlycerolReagent", "PreClinical", 0.0505263, 0.012632 );
+                        UpdateCalibratorConstraints( "PyruvateReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Pyruvate_Normal, RESPONSE2_LIMIT_MIN_Pyruvate_Normal );
+                        UpdateCalibratorConstraints( "PyruvateReagent", "PreClinical", RESPONSE2_LIMIT_MAX_Pyruvate_PreClinical, RESPONSE2_LIMIT_MIN_Pyruvate_PreClinical );
+                        UpdateCalibratorConstraints( "GlycerolReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Glycerol_Normal, RESPONSE2_LIMIT_MIN_Glycerol_Normal );
+                        UpdateCalibratorConstraints( "GlycerolReagent", "PreClinical", RESPONSE2_LIMIT_MAX_Glycerol_PreClinical, RESPONSE2_LIMIT_MIN_Glycerol_PreClinical );
                         UpdateCalibratorConstraints( "GlutamateReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Glutamate_Normal, RESPONSE2_LIMIT_MIN_Glutamate_Normal );
-                        UpdateCalibratorConstraints( "UreaReagent", XYZPositionName_Normal, 0.22556, 0.037594 );
+                        UpdateCalibratorConstraints( "UreaReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Urea_Normal, RESPONSE2_LIMIT_MIN_Urea_Normal );
                     }
                     break;
                 default:

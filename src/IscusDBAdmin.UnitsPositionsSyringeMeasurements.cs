@@ -768,7 +768,7 @@ namespace MILEDEX.DatabaseAdminCe
 							toExecute.Prepare();
 
 							// Add recording curve to the database
-							if(theSamples.Length > NVARCHAR_DEFAULT_SIZE)
+							if(theSamples.Length > 50)
 							{
 								// Store the samples with exact 1000 ms resolution.
 								int recordingTime = 1000;
