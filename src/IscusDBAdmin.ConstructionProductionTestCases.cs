@@ -207,12 +207,12 @@ namespace MILEDEX.DatabaseAdminCe
                 CONTROLSAMPLE_LOW_GLUTAMATE_CONCENTRATION = ini.GetDouble("Low", "Glutamate");
                 CONTROLSAMPLE_LOW_UREA_CONCENTRATION = ini.GetDouble("Low", "Urea");
 
-                CONTROLSAMPLE_MEDIUM_GLUCOSE_CONCENTRATION = ini.GetDouble(XYZPositionName_Normal, CLIA.GlucosemMName);
-                CONTROLSAMPLE_MEDIUM_LACTATE_CONCENTRATION = ini.GetDouble(XYZPositionName_Normal, "Lactate");
-                CONTROLSAMPLE_MEDIUM_PYRUVATE_CONCENTRATION = ini.GetDouble(XYZPositionName_Normal, "Pyruvate");
-                CONTROLSAMPLE_MEDIUM_GLYCEROL_CONCENTRATION = ini.GetDouble(XYZPositionName_Normal, "Glycerol");
-                CONTROLSAMPLE_MEDIUM_GLUTAMATE_CONCENTRATION = ini.GetDouble(XYZPositionName_Normal, "Glutamate");
-                CONTROLSAMPLE_MEDIUM_UREA_CONCENTRATION = ini.GetDouble(XYZPositionName_Normal, "Urea");
+                CONTROLSAMPLE_MEDIUM_GLUCOSE_CONCENTRATION = ini.GetDouble("Normal", CLIA.GlucosemMName);
+                CONTROLSAMPLE_MEDIUM_LACTATE_CONCENTRATION = ini.GetDouble("Normal", "Lactate");
+                CONTROLSAMPLE_MEDIUM_PYRUVATE_CONCENTRATION = ini.GetDouble("Normal", "Pyruvate");
+                CONTROLSAMPLE_MEDIUM_GLYCEROL_CONCENTRATION = ini.GetDouble("Normal", "Glycerol");
+                CONTROLSAMPLE_MEDIUM_GLUTAMATE_CONCENTRATION = ini.GetDouble("Normal", "Glutamate");
+                CONTROLSAMPLE_MEDIUM_UREA_CONCENTRATION = ini.GetDouble("Normal", "Urea");
 
                 CONTROLSAMPLE_ELEVATED_GLUCOSE_CONCENTRATION = ini.GetDouble("Elevated", CLIA.GlucosemMName);
                 CONTROLSAMPLE_ELEVATED_LACTATE_CONCENTRATION = ini.GetDouble("Elevated", "Lactate");

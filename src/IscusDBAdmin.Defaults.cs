@@ -147,10 +147,8 @@ namespace MILEDEX.DatabaseAdminCe
                 AddUnit("µg/mL", false, 1000.0);
 
                 // Analytes must exist before reagent types and calibrator analytes refer to them
-                // by name. Glucose is named through PRODUCTION_TEST_MAJOR_Glucose, which is also
-                // the name of the glucose major test added later. Changing that constant renames
-                // both.
-                AddAnalyte(PRODUCTION_TEST_MAJOR_Glucose, 180.2, "mM", "mM", 10);
+                // by name.
+                AddAnalyte("Glucose", 180.2, "mM", "mM", 10);
                 AddAnalyte("Lactate", 90.08, "mM", "mM", 10);
                 AddAnalyte("Pyruvate", 88.06, "µM", "µM", 10);
                 AddAnalyte("Glycerol", 92.09, "µM", "µM", 10);
@@ -160,20 +158,20 @@ namespace MILEDEX.DatabaseAdminCe
                 AddAnalyte("Urea", 60.06, "mM", "mM", 0);
 
                 // Bioanalytical
-                AddLinearityInterval(XYZPositionName_Normal);
+                AddLinearityInterval("Normal");
 
                 // PC reports
                 AddLinearityInterval("PreClinical");
                 // A reagent type refers to its analyte and to a linearity interval by name, so
                 // both must already exist. The two interval names used in this method are
-                // XYZPositionName_Normal and "PreClinical".
-                AddReagentType("GlucoseReagent", PRODUCTION_TEST_MAJOR_Glucose, 125, 112, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, XYZPositionName_Normal);
+                // "Normal" and "PreClinical".
+                AddReagentType("GlucoseReagent", "Glucose", 125, 112, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, "Normal");
 
                 //20mM, 100%
                 //0.4968mM, 2.5%, 0.2547maggie, -0.13008 LSM, offset=0.0616
                 //0.2485mM, 1.25%, 0.1231maggie, -0.06238 LSM, offset=0.0308
                 //0.0994mM, 0.5%, 0.0481maggie, -0.02484 LSM, offset=0.0116
-                AddReagentTypeLinearityData(XYZPositionName_Normal, "GlucoseReagent",
+                AddReagentTypeLinearityData("Normal", "GlucoseReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             25, 0.1, 5,
                     150, -25.0, 9.0, 12.0, 0.116, -0.248, 10.0, 10.0);
@@ -196,13 +194,13 @@ namespace MILEDEX.DatabaseAdminCe
                 //Linearity interval              12mg/L - 300mg/L. Lactate Larger values must be diluted
                 //Deviation                       < 50mg/L ±8.3mg/L, >=50mg/L ±5%
                 //Accuracy                        < 50mg/L ±2.6mg/L, >=50mg/L ±5%
-                AddReagentType("LactateReagent", "Lactate", 125, 136, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, XYZPositionName_Normal);
+                AddReagentType("LactateReagent", "Lactate", 125, 136, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, "Normal");
                 //Sample volume: 15uL
                 //12mg/L, 100%, 1.9012maggie, -0.1211 LSM
                 //6mg/L, 50%,  1.0884maggie, -0.07476 LSM
                 //3mg/L, 25%, 0.5823maggie, -0.0362 LSM
                 //1.2mg/L, 10%, 0.2507maggie, -0.0125 LSM
-                AddReagentTypeLinearityData(XYZPositionName_Normal, "LactateReagent",
+                AddReagentTypeLinearityData("Normal", "LactateReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             12, 0.1, 4,
                     300, -25.0, 8.5, 10.5, 0.1, -0.13, 10.0, 10.0);
@@ -225,13 +223,13 @@ namespace MILEDEX.DatabaseAdminCe
                 //Linearity interval              200µg/L - 5000µg/L
                 //Deviation                       <0.5+10%
                 //Accuracy                        <0.5+10%
-                AddReagentType("PyruvateReagent", "Pyruvate", 125, 136, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, XYZPositionName_Normal);
+                AddReagentType("PyruvateReagent", "Pyruvate", 125, 136, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, "Normal");
                 //Sample volume: 15uL
                 //1500µg/L was 100%, 1.8018maggie, -0.121
                 //750µg/L, 50%, 1.0932maggie, -0.0593 LSM
                 //300µg/L, 20%, 0.5049maggie, -0.0385 LSM
                 //100µg/L, 10%, 0.2698maggie, -0.0166 LSM
-                AddReagentTypeLinearityData(XYZPositionName_Normal, "PyruvateReagent", 
+                AddReagentTypeLinearityData("Normal", "PyruvateReagent", 
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             1500, 10, 5,
                     500, -25.0, 21.5, 16.5, 0.326, -0.361, 10.0, 10.0);
@@ -254,13 +252,13 @@ namespace MILEDEX.DatabaseAdminCe
                 //Linearity interval              200µg/L - 5000µg/L 
                 //Deviation                       0.2mg/L or <10% whichever is greater
                 //Accuracy                        0.2mg/L or <10% whichever is greater
-                AddReagentType("GlycerolReagent", "Glycerol", 125, 136, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, XYZPositionName_Normal);
+                AddReagentType("GlycerolReagent", "Glycerol", 125, 136, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, "Normal");
                 //Sample volume: 10uL
                 //1500µg/L was 100%, 1.7731maggie, -0.1175 LSM
                 //750µg/L 50%, 0.8947maggie, -0.054 LSM
                 //300µg/L, 20%, 0.4419maggie, -0.034 LSM
                 //100µg/L, 10%, 0.2693maggie, -0.0165 LSM
-                AddReagentTypeLinearityData(XYZPositionName_Normal, "GlycerolReagent",
+                AddReagentTypeLinearityData("Normal", "GlycerolReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             1500, 10, 4,
                     100, -25.0, 13.5, 7.5, 0.233, -0.165, 10.0, 10.0);
@@ -290,13 +288,13 @@ namespace MILEDEX.DatabaseAdminCe
                 //Linearity interval              10mg/L - 200mg/L.
                 //Deviation                       10% of values below 100mg/L, 10% of values above 100mg/L
                 //Accuracy                        3mg/L (5.0%) for 10-100mg/L, 5.0% for >10mg/L
-                AddReagentType("GlutamateReagent", "Glutamate", 125, 136, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, XYZPositionName_Normal);
+                AddReagentType("GlutamateReagent", "Glutamate", 125, 136, 232, true, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, true, "Normal");
                 //Sample volume: 10uL
                 //150µg/L was 100%, 1.4122maggie, -0.0284 LSM
                 //75µg/L, 50%, 0.8706maggie, -0.0197 LSM
                 //30µg/L, 20%, 0.4102maggie, -0.0125 LSM
                 //10µg/L, 10%, 0.1665maggie, -0.0067 LSM
-                AddReagentTypeLinearityData(XYZPositionName_Normal, "GlutamateReagent",
+                AddReagentTypeLinearityData("Normal", "GlutamateReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             150, 1, 13,
                     200, -25.0, 14.5, 19.5, 0.2, -0.13, 10.0, 10.0);
@@ -315,9 +313,9 @@ namespace MILEDEX.DatabaseAdminCe
                 //Accuracy                        < 2.4 mM, ±5 % relative concentration below 48 mM Values 48 mM shall be diluted
 
                 // for body liquid, because of scaling of "Product_ReagentTypeLinearityData.LinearityUpperLimitConcentration" to "milli", then applying the unit "mM", the value of "UreaReagent.LinRangeMax" becomes 30 and "UreaReagent.LinCalibPoint4Conc"=16
-                AddReagentType("UreaReagent", "Urea", 125, 176, 232, false, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, false, XYZPositionName_Normal);
+                AddReagentType("UreaReagent", "Urea", 125, 176, 232, false, new TimeSpan(6, 0, 0), new TimeSpan(12, 0, 0), true, false, "Normal");
                 // for body liquid, because of scaling of "Product_ReagentTypeLinearityData.LinearityUpperLimitConcentration" to "milli", then applying the unit "mM", the value of "UreaReagent.LinRangeMax" becomes 30 and "UreaReagent.LinCalibPoint4Conc"=16
-                AddReagentTypeLinearityData(XYZPositionName_Normal, "UreaReagent",
+                AddReagentTypeLinearityData("Normal", "UreaReagent",
                                             new TimeSpan(5, 0, 0, 0, 0),
                                             17, 0.5, 5,
                     600, 100, 30.0, 30.0, 0.1, -0.3, 10.0, 10.0);
@@ -332,25 +330,25 @@ namespace MILEDEX.DatabaseAdminCe
                 AddReagentCompositeType("GlucoseReagentComposite", "GlucoseReagent", (int)MinResponseGlucoseReagentComposite, (int)MaxResponseGlucoseReagentComposite);
                 // Each composite gets linearity data for the intervals its reagent type has.
                 // Glutamate and urea therefore have a Normal row only.
-                AddReagentCompositeTypeLinData(XYZPositionName_Normal, "GlucoseReagentComposite", 145);
+                AddReagentCompositeTypeLinData("Normal", "GlucoseReagentComposite", 145);
                 AddReagentCompositeTypeLinData("PreClinical", "GlucoseReagentComposite", 130);
                 /////////////////////////////
                 const double MinResponseLactateReagentComposite = 47000;
                 const double MaxResponseLactateReagentComposite = 205000;
                 AddReagentCompositeType("LactateReagentComposite", "LactateReagent", (int)MinResponseLactateReagentComposite, (int)MaxResponseLactateReagentComposite);
-                AddReagentCompositeTypeLinData(XYZPositionName_Normal, "LactateReagentComposite", 146);
+                AddReagentCompositeTypeLinData("Normal", "LactateReagentComposite", 146);
                 AddReagentCompositeTypeLinData("PreClinical", "LactateReagentComposite", 142);
                 /////////////////////////////
                 const double MinResponsePyruvateReagentComposite = 47000;
                 const double MaxResponsePyruvateReagentComposite = 205000;
                 AddReagentCompositeType("PyruvateReagentComposite", "PyruvateReagent", (int)MinResponsePyruvateReagentComposite, (int)MaxResponsePyruvateReagentComposite);
-                AddReagentCompositeTypeLinData(XYZPositionName_Normal, "PyruvateReagentComposite", 145);
+                AddReagentCompositeTypeLinData("Normal", "PyruvateReagentComposite", 145);
                 AddReagentCompositeTypeLinData("PreClinical", "PyruvateReagentComposite", 130);
                 /////////////////////////////
                 const double MinResponseGlycerolReagentComposite = 47000;
                 const double MaxResponseGlycerolReagentComposite = 205000;
                 AddReagentCompositeType("GlycerolReagentComposite", "GlycerolReagent", (int)MinResponseGlycerolReagentComposite, (int)MaxResponseGlycerolReagentComposite);
-                AddReagentCompositeTypeLinData(XYZPositionName_Normal, "GlycerolReagentComposite", 146);
+                AddReagentCompositeTypeLinData("Normal", "GlycerolReagentComposite", 146);
                 AddReagentCompositeTypeLinData("PreClinical", "GlycerolReagentComposite", 135);
                 /////////////////////////////
                 const double MinResponseGlutamateReagentComposite = 27000;
@@ -358,12 +356,12 @@ namespace MILEDEX.DatabaseAdminCe
                 AddReagentCompositeType("GlutamateReagentComposite", "GlutamateReagent", (int)MinResponseGlutamateReagentComposite, (int)MaxResponseGlutamateReagentComposite);
                 // Glutamate has no PreClinical composite row, which matches its reagent type
                 // having only Normal linearity data.
-                AddReagentCompositeTypeLinData(XYZPositionName_Normal, "GlutamateReagentComposite", 77);
+                AddReagentCompositeTypeLinData("Normal", "GlutamateReagentComposite", 77);
                 /////////////////////////////
                 const double MinResponseUreaReagentComposite = 47000;
                 const double MaxResponseUreaReagentComposite = 205000;
                 AddReagentCompositeType("UreaReagentComposite", "UreaReagent", (int)MinResponseUreaReagentComposite, (int)MaxResponseUreaReagentComposite);
-                AddReagentCompositeTypeLinData(XYZPositionName_Normal, "UreaReagentComposite", 145);
+                AddReagentCompositeTypeLinData("Normal", "UreaReagentComposite", 145);
                 /////////////////////////////
                 //Product								3M Glucose + Lactate
                 //Unit									[l]
@@ -374,7 +372,7 @@ namespace MILEDEX.DatabaseAdminCe
                     new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, false, MOVEZCALIBRATOR_FORSCUS);
                 // The calibrator's analyte concentrations are in each analyte's own unit. Glucose,
                 // lactate and urea are in mM, and pyruvate, glycerol and glutamate in µM.
-                AddCalibratorAnalyte(PRODUCTION_TEST_MAJOR_Glucose, "Calibrator1", CALIBRATOR_GLUCOSE_CONCENTRATION); // mmol/l
+                AddCalibratorAnalyte("Glucose", "Calibrator1", CALIBRATOR_GLUCOSE_CONCENTRATION); // mmol/l
                 AddCalibratorAnalyte("Lactate", "Calibrator1", CALIBRATOR_LACTATE_CONCENTRATION);
                 AddCalibratorAnalyte("Pyruvate", "Calibrator1", CALIBRATOR_PYRUVATE_CONCENTRATION); // uM
                 AddCalibratorAnalyte("Glycerol", "Calibrator1", CALIBRATOR_GLYCEROL_CONCENTRATION);
@@ -387,12 +385,12 @@ namespace MILEDEX.DatabaseAdminCe
                 //  Calibrator (glycerol)                       Glycerol            2.0     2.631578947368420e-3        2.6316e-3               ?
                 //  Calibrator (glutamate)		                Glutamate           0.55    2.000000e-3	                2.0000e-3	            Product.txt, "Glutamate	200µM" text (AdditionalReport, ProductReportType1)
                 //  Calibrator (urea)		                    Urea                n/a
-                AddCalibratorResponseConstraint("Calibrator1", "GlucoseReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glucose_Normal, RESPONSE_LIMIT_MIN_Glucose_Normal);
-                AddCalibratorResponseConstraint("Calibrator1", "LactateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Lactate_Normal, RESPONSE_LIMIT_MIN_Lactate_Normal);
-                AddCalibratorResponseConstraint("Calibrator1", "PyruvateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Pyruvate_Normal, RESPONSE_LIMIT_MIN_Pyruvate_Normal);
-                AddCalibratorResponseConstraint("Calibrator1", "GlycerolReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glycerol_Normal, RESPONSE_LIMIT_MIN_Glycerol_Normal);
-                AddCalibratorResponseConstraint("Calibrator1", "GlutamateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glutamate_Normal, RESPONSE_LIMIT_MIN_Glutamate_Normal); //see  CalibratorAnalyte.Concentration
-                AddCalibratorResponseConstraint("Calibrator1", "UreaReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Urea_Normal, RESPONSE_LIMIT_MIN_Urea_Normal);
+                AddCalibratorResponseConstraint("Calibrator1", "GlucoseReagent", "Normal", RESPONSE_LIMIT_MAX_Glucose_Normal, RESPONSE_LIMIT_MIN_Glucose_Normal);
+                AddCalibratorResponseConstraint("Calibrator1", "LactateReagent", "Normal", RESPONSE_LIMIT_MAX_Lactate_Normal, RESPONSE_LIMIT_MIN_Lactate_Normal);
+                AddCalibratorResponseConstraint("Calibrator1", "PyruvateReagent", "Normal", RESPONSE_LIMIT_MAX_Pyruvate_Normal, RESPONSE_LIMIT_MIN_Pyruvate_Normal);
+                AddCalibratorResponseConstraint("Calibrator1", "GlycerolReagent", "Normal", RESPONSE_LIMIT_MAX_Glycerol_Normal, RESPONSE_LIMIT_MIN_Glycerol_Normal);
+                AddCalibratorResponseConstraint("Calibrator1", "GlutamateReagent", "Normal", RESPONSE_LIMIT_MAX_Glutamate_Normal, RESPONSE_LIMIT_MIN_Glutamate_Normal); //see  CalibratorAnalyte.Concentration
+                AddCalibratorResponseConstraint("Calibrator1", "UreaReagent", "Normal", RESPONSE_LIMIT_MAX_Urea_Normal, RESPONSE_LIMIT_MIN_Urea_Normal);
 
                 // PC reports
                 AddCalibratorResponseConstraint("Calibrator1", "GlucoseReagent", "PreClinical", RESPONSE_LIMIT_MAX_Glucose_PreClinical, RESPONSE_LIMIT_MIN_Glucose_PreClinical);
@@ -406,18 +404,18 @@ namespace MILEDEX.DatabaseAdminCe
                 AddCalibratorResponseConstraint("Calibrator1", "GlycerolReagent", "PreClinical", RESPONSE_LIMIT_MAX_Glycerol_PreClinical, RESPONSE_LIMIT_MIN_Glycerol_PreClinical);
                 /////////////////////////////
                 AddCalibratorType("AutoControlLow", 1, new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, true, MOVEZAUTOCONTROL_FORSCUS);
-                AddCalibratorAnalyte(PRODUCTION_TEST_MAJOR_Glucose, "AutoControlLow", CONTROLSAMPLE_LOW_GLUCOSE_CONCENTRATION);
+                AddCalibratorAnalyte("Glucose", "AutoControlLow", CONTROLSAMPLE_LOW_GLUCOSE_CONCENTRATION);
                 AddCalibratorAnalyte("Lactate", "AutoControlLow", CONTROLSAMPLE_LOW_LACTATE_CONCENTRATION);
                 AddCalibratorAnalyte("Pyruvate", "AutoControlLow", CONTROLSAMPLE_LOW_PYRUVATE_CONCENTRATION);
                 AddCalibratorAnalyte("Glycerol", "AutoControlLow", CONTROLSAMPLE_LOW_GLYCEROL_CONCENTRATION);
                 AddCalibratorAnalyte("Glutamate", "AutoControlLow", CONTROLSAMPLE_LOW_GLUTAMATE_CONCENTRATION);
                 AddCalibratorAnalyte("Urea", "AutoControlLow", CONTROLSAMPLE_LOW_UREA_CONCENTRATION);
-                AddCalibratorResponseConstraint("AutoControlLow", "GlucoseReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Glucose_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glucose_Normal); 
-                AddCalibratorResponseConstraint("AutoControlLow", "LactateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Lactate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Lactate_Normal);
-                AddCalibratorResponseConstraint("AutoControlLow", "PyruvateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Pyruvate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Pyruvate_Normal);
-                AddCalibratorResponseConstraint("AutoControlLow", "GlycerolReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Glycerol_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glycerol_Normal);
-                AddCalibratorResponseConstraint("AutoControlLow", "GlutamateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Glutamate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glutamate_Normal);   
-                AddCalibratorResponseConstraint("AutoControlLow", "UreaReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Urea_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Urea_Normal);
+                AddCalibratorResponseConstraint("AutoControlLow", "GlucoseReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Glucose_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glucose_Normal); 
+                AddCalibratorResponseConstraint("AutoControlLow", "LactateReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Lactate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Lactate_Normal);
+                AddCalibratorResponseConstraint("AutoControlLow", "PyruvateReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Pyruvate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Pyruvate_Normal);
+                AddCalibratorResponseConstraint("AutoControlLow", "GlycerolReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Glycerol_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glycerol_Normal);
+                AddCalibratorResponseConstraint("AutoControlLow", "GlutamateReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Glutamate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glutamate_Normal);   
+                AddCalibratorResponseConstraint("AutoControlLow", "UreaReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Urea_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Urea_Normal);
                 // PC reports
                 AddCalibratorResponseConstraint("AutoControlLow", "GlucoseReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Low_Glucose_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Low_Glucose_PreClinical); 
                 AddCalibratorResponseConstraint("AutoControlLow", "LactateReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Low_Lactate_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Low_Lactate_PreClinical); 
@@ -425,18 +423,18 @@ namespace MILEDEX.DatabaseAdminCe
                 AddCalibratorResponseConstraint("AutoControlLow", "GlycerolReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Low_Glycerol_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Low_Glycerol_PreClinical); 
                 /////////////////////////////
                 AddCalibratorType("AutoControlMedium", 1, new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, true, MOVEZAUTOCONTROL_FORSCUS);
-                AddCalibratorAnalyte(PRODUCTION_TEST_MAJOR_Glucose, "AutoControlMedium", CONTROLSAMPLE_MEDIUM_GLUCOSE_CONCENTRATION);
+                AddCalibratorAnalyte("Glucose", "AutoControlMedium", CONTROLSAMPLE_MEDIUM_GLUCOSE_CONCENTRATION);
                 AddCalibratorAnalyte("Lactate", "AutoControlMedium", CONTROLSAMPLE_MEDIUM_LACTATE_CONCENTRATION);
                 AddCalibratorAnalyte("Pyruvate", "AutoControlMedium", CONTROLSAMPLE_MEDIUM_PYRUVATE_CONCENTRATION);
                 AddCalibratorAnalyte("Glycerol", "AutoControlMedium", CONTROLSAMPLE_MEDIUM_GLYCEROL_CONCENTRATION);
                 AddCalibratorAnalyte("Glutamate", "AutoControlMedium", CONTROLSAMPLE_MEDIUM_GLUTAMATE_CONCENTRATION);
                 AddCalibratorAnalyte("Urea", "AutoControlMedium", CONTROLSAMPLE_MEDIUM_UREA_CONCENTRATION);
-                AddCalibratorResponseConstraint("AutoControlMedium", "GlucoseReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Medium_Glucose_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Glucose_Normal);
-                AddCalibratorResponseConstraint("AutoControlMedium", "LactateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Medium_Lactate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Lactate_Normal);
-                AddCalibratorResponseConstraint("AutoControlMedium", "PyruvateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Medium_Pyruvate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Pyruvate_Normal);
-                AddCalibratorResponseConstraint("AutoControlMedium", "GlycerolReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Medium_Glycerol_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Glycerol_Normal);
-                AddCalibratorResponseConstraint("AutoControlMedium", "GlutamateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Medium_Glutamate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Glutamate_Normal);
-                AddCalibratorResponseConstraint("AutoControlMedium", "UreaReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Medium_Urea_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Urea_Normal);
+                AddCalibratorResponseConstraint("AutoControlMedium", "GlucoseReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Medium_Glucose_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Glucose_Normal);
+                AddCalibratorResponseConstraint("AutoControlMedium", "LactateReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Medium_Lactate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Lactate_Normal);
+                AddCalibratorResponseConstraint("AutoControlMedium", "PyruvateReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Medium_Pyruvate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Pyruvate_Normal);
+                AddCalibratorResponseConstraint("AutoControlMedium", "GlycerolReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Medium_Glycerol_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Glycerol_Normal);
+                AddCalibratorResponseConstraint("AutoControlMedium", "GlutamateReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Medium_Glutamate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Glutamate_Normal);
+                AddCalibratorResponseConstraint("AutoControlMedium", "UreaReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_Medium_Urea_Normal, RESPONSE_LIMIT_MIN_AutoControl_Medium_Urea_Normal);
                 // PC reports
                 AddCalibratorResponseConstraint("AutoControlMedium", "GlucoseReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Medium_Glucose_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Medium_Glucose_PreClinical); 
                 AddCalibratorResponseConstraint("AutoControlMedium", "LactateReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Medium_Lactate_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Medium_Lactate_PreClinical); 
@@ -444,18 +442,18 @@ namespace MILEDEX.DatabaseAdminCe
                 AddCalibratorResponseConstraint("AutoControlMedium", "GlycerolReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Medium_Glycerol_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Medium_Glycerol_PreClinical); 
                 /////////////////////////////
                 AddCalibratorType("AutoControlHigh", 1, new TimeSpan(5, 0, 0, 0, 0), AUTO_CONTROL_SAMPLE_CAPACITY, true, MOVEZAUTOCONTROL_FORSCUS);
-                AddCalibratorAnalyte(PRODUCTION_TEST_MAJOR_Glucose, "AutoControlHigh", CONTROLSAMPLE_ELEVATED_GLUCOSE_CONCENTRATION);
+                AddCalibratorAnalyte("Glucose", "AutoControlHigh", CONTROLSAMPLE_ELEVATED_GLUCOSE_CONCENTRATION);
                 AddCalibratorAnalyte("Lactate", "AutoControlHigh", CONTROLSAMPLE_ELEVATED_LACTATE_CONCENTRATION);
                 AddCalibratorAnalyte("Pyruvate", "AutoControlHigh", CONTROLSAMPLE_ELEVATED_PYRUVATE_CONCENTRATION);
                 AddCalibratorAnalyte("Glycerol", "AutoControlHigh", CONTROLSAMPLE_ELEVATED_GLYCEROL_CONCENTRATION);
                 AddCalibratorAnalyte("Glutamate", "AutoControlHigh", CONTROLSAMPLE_ELEVATED_GLUTAMATE_CONCENTRATION);
                 AddCalibratorAnalyte("Urea", "AutoControlHigh", CONTROLSAMPLE_ELEVATED_UREA_CONCENTRATION);
-                AddCalibratorResponseConstraint("AutoControlHigh", "GlucoseReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_High_Glucose_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Glucose_Normal);
-                AddCalibratorResponseConstraint("AutoControlHigh", "LactateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_High_Lactate_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Lactate_Normal);
-                AddCalibratorResponseConstraint("AutoControlHigh", "PyruvateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_High_Pyruvate_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Pyruvate_Normal);
-                AddCalibratorResponseConstraint("AutoControlHigh", "GlycerolReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_High_Glycerol_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Glycerol_Normal);
-                AddCalibratorResponseConstraint("AutoControlHigh", "GlutamateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_High_Glutamate_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Glutamate_Normal);
-                AddCalibratorResponseConstraint("AutoControlHigh", "UreaReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_High_Urea_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Urea_Normal);
+                AddCalibratorResponseConstraint("AutoControlHigh", "GlucoseReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_High_Glucose_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Glucose_Normal);
+                AddCalibratorResponseConstraint("AutoControlHigh", "LactateReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_High_Lactate_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Lactate_Normal);
+                AddCalibratorResponseConstraint("AutoControlHigh", "PyruvateReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_High_Pyruvate_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Pyruvate_Normal);
+                AddCalibratorResponseConstraint("AutoControlHigh", "GlycerolReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_High_Glycerol_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Glycerol_Normal);
+                AddCalibratorResponseConstraint("AutoControlHigh", "GlutamateReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_High_Glutamate_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Glutamate_Normal);
+                AddCalibratorResponseConstraint("AutoControlHigh", "UreaReagent", "Normal", RESPONSE_LIMIT_MAX_AutoControl_High_Urea_Normal, RESPONSE_LIMIT_MIN_AutoControl_High_Urea_Normal);
                 // PC reports
                 AddCalibratorResponseConstraint("AutoControlHigh", "GlucoseReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_High_Glucose_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_High_Glucose_PreClinical);
                 AddCalibratorResponseConstraint("AutoControlHigh", "LactateReagent", "PreClinical", RESPONSE_LIMIT_MAX_AutoControl_High_Lactate_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_High_Lactate_PreClinical);

@@ -167,10 +167,7 @@ namespace MILEDEX.DatabaseAdminCe
 				case "AutoControlLow":
 					switch (AnalyteCode)
 					{				
-						// Glucose is matched against the production test constant, while the other
-						// analytes use literal codes, so the glucose key changes if that constant
-						// changes.
-						case PRODUCTION_TEST_MAJOR_Glucose:
+						case "Glucose":
                             return CONTROLSAMPLE_LOW_GLUCOSE_CONCENTRATION;
 						case "Lactate":
                             return CONTROLSAMPLE_LOW_LACTATE_CONCENTRATION;
@@ -189,7 +186,7 @@ namespace MILEDEX.DatabaseAdminCe
 				case "AutoControlMedium":
 					switch (AnalyteCode)
 					{				
-						case PRODUCTION_TEST_MAJOR_Glucose:
+						case "Glucose":
                             return CONTROLSAMPLE_MEDIUM_GLUCOSE_CONCENTRATION;
 						case "Lactate":
                             return CONTROLSAMPLE_MEDIUM_LACTATE_CONCENTRATION;
@@ -208,7 +205,7 @@ namespace MILEDEX.DatabaseAdminCe
 				case "AutoControlHigh":
 					switch (AnalyteCode)
 					{				
-						case PRODUCTION_TEST_MAJOR_Glucose:
+						case "Glucose":
                             return CONTROLSAMPLE_ELEVATED_GLUCOSE_CONCENTRATION;
 						case "Lactate":
                             return CONTROLSAMPLE_ELEVATED_LACTATE_CONCENTRATION;

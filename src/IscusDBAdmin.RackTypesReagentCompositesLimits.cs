@@ -282,16 +282,16 @@ namespace MILEDEX.DatabaseAdminCe
         /// </summary>
         public void UpdateLowControlsConstraints()
         {
-            UpdateLowControlConstraint(@"GlucoseReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Glucose_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glucose_Normal);
+            UpdateLowControlConstraint(@"GlucoseReagent", @"Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Glucose_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glucose_Normal);
             UpdateLowControlConstraint(@"GlucoseReagent", @"PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Low_Glucose_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Low_Glucose_PreClinical);
-            UpdateLowControlConstraint(@"LactateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Lactate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Lactate_Normal);
+            UpdateLowControlConstraint(@"LactateReagent", @"Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Lactate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Lactate_Normal);
             UpdateLowControlConstraint(@"LactateReagent", @"PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Low_Lactate_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Low_Lactate_PreClinical);
-            UpdateLowControlConstraint(@"PyruvateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Pyruvate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Pyruvate_Normal);
+            UpdateLowControlConstraint(@"PyruvateReagent", @"Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Pyruvate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Pyruvate_Normal);
             UpdateLowControlConstraint(@"PyruvateReagent", @"PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Low_Pyruvate_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Low_Pyruvate_PreClinical);
-            UpdateLowControlConstraint(@"GlycerolReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Glycerol_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glycerol_Normal);
+            UpdateLowControlConstraint(@"GlycerolReagent", @"Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Glycerol_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glycerol_Normal);
             UpdateLowControlConstraint(@"GlycerolReagent", @"PreClinical", RESPONSE_LIMIT_MAX_AutoControl_Low_Glycerol_PreClinical, RESPONSE_LIMIT_MIN_AutoControl_Low_Glycerol_PreClinical);
-            UpdateLowControlConstraint(@"GlutamateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Glutamate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glutamate_Normal);
-            UpdateLowControlConstraint(@"UreaReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_AutoControl_Low_Urea_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Urea_Normal);
+            UpdateLowControlConstraint(@"GlutamateReagent", @"Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Glutamate_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Glutamate_Normal);
+            UpdateLowControlConstraint(@"UreaReagent", @"Normal", RESPONSE_LIMIT_MAX_AutoControl_Low_Urea_Normal, RESPONSE_LIMIT_MIN_AutoControl_Low_Urea_Normal);
         }
 
         /// <summary>
@@ -456,11 +456,11 @@ namespace MILEDEX.DatabaseAdminCe
                 {
                     case "NRM":
                         sb.Append("Normal linearity interval:\n");
-                        AskForDetectionLimit(PRODUCTION_TEST_MAJOR_Glucose, XYZPositionName_Normal, readCmd, sb, "mmol/L");
-                        AskForDetectionLimit(@"Lactate", XYZPositionName_Normal, readCmd, sb, "mmol/L");
-                        AskForDetectionLimit(@"Pyruvate", XYZPositionName_Normal, readCmd, sb, "µmol/L");
-                        AskForDetectionLimit(@"Glycerol", XYZPositionName_Normal, readCmd, sb, "µmol/L");
-                        AskForDetectionLimit(@"Glutamate", XYZPositionName_Normal, readCmd, sb, "µmol/L");
+                        AskForDetectionLimit(@"Glucose", @"Normal", readCmd, sb, "mmol/L");
+                        AskForDetectionLimit(@"Lactate", @"Normal", readCmd, sb, "mmol/L");
+                        AskForDetectionLimit(@"Pyruvate", @"Normal", readCmd, sb, "µmol/L");
+                        AskForDetectionLimit(@"Glycerol", @"Normal", readCmd, sb, "µmol/L");
+                        AskForDetectionLimit(@"Glutamate", @"Normal", readCmd, sb, "µmol/L");
                         sb.Append("\n");
                         break;
 
@@ -468,7 +468,7 @@ namespace MILEDEX.DatabaseAdminCe
                     // constraints.
                     case "PRE":
                         sb.Append("Low linearity interval:\n");
-                        AskForDetectionLimit(PRODUCTION_TEST_MAJOR_Glucose, @"PreClinical", readCmd, sb, "mmol/L");
+                        AskForDetectionLimit(@"Glucose", @"PreClinical", readCmd, sb, "mmol/L");
                         AskForDetectionLimit(@"Lactate", @"PreClinical", readCmd, sb, "mmol/L");
                         AskForDetectionLimit(@"Pyruvate", @"PreClinical", readCmd, sb, "µmol/L");
                         AskForDetectionLimit(@"Glycerol", @"PreClinical", readCmd, sb, "µmol/L");
@@ -477,16 +477,16 @@ namespace MILEDEX.DatabaseAdminCe
 
                     case "GLU":
                         sb.Append("Normal linearity interval:\n");
-                        AskForDetectionLimit(PRODUCTION_TEST_MAJOR_Glucose, XYZPositionName_Normal, readCmd, sb, "mmol/L");
+                        AskForDetectionLimit(@"Glucose", @"Normal", readCmd, sb, "mmol/L");
                         sb.Append("\n");
                         sb.Append("Low linearity interval:\n");
-                        AskForDetectionLimit(PRODUCTION_TEST_MAJOR_Glucose, @"PreClinical", readCmd, sb, "mmol/L");
+                        AskForDetectionLimit(@"Glucose", @"PreClinical", readCmd, sb, "mmol/L");
                         sb.Append("\n");
                         break;
 
                     case "LAC":
                         sb.Append("Normal linearity interval:\n");
-                        AskForDetectionLimit(@"Lactate", XYZPositionName_Normal, readCmd, sb, "mmol/L");
+                        AskForDetectionLimit(@"Lactate", @"Normal", readCmd, sb, "mmol/L");
                         sb.Append("\n");
                         sb.Append("Low linearity interval:\n");
                         AskForDetectionLimit(@"Lactate", @"PreClinical", readCmd, sb, "mmol/L");
@@ -495,7 +495,7 @@ namespace MILEDEX.DatabaseAdminCe
 
                     case "PYR":
                         sb.Append("Normal linearity interval:\n");
-                        AskForDetectionLimit(@"Pyruvate", XYZPositionName_Normal, readCmd, sb, "µmol/L");
+                        AskForDetectionLimit(@"Pyruvate", @"Normal", readCmd, sb, "µmol/L");
                         sb.Append("\n");
                         sb.Append("Low linearity interval:\n");
                         AskForDetectionLimit(@"Pyruvate", @"PreClinical", readCmd, sb, "µmol/L");
@@ -504,7 +504,7 @@ namespace MILEDEX.DatabaseAdminCe
 
                     case "GLY":
                         sb.Append("Normal linearity interval:\n");
-                        AskForDetectionLimit(@"Glycerol", XYZPositionName_Normal, readCmd, sb, "µmol/L");
+                        AskForDetectionLimit(@"Glycerol", @"Normal", readCmd, sb, "µmol/L");
                         sb.Append("\n");
                         sb.Append("Low linearity interval:\n");
                         AskForDetectionLimit(@"Glycerol", @"PreClinical", readCmd, sb, "µmol/L");
@@ -514,7 +514,7 @@ namespace MILEDEX.DatabaseAdminCe
                     // Glutamate is reported for the normal interval only.
                     case "GLT":
                         sb.Append("Normal linearity interval:\n");
-                        AskForDetectionLimit(@"Glutamate", XYZPositionName_Normal, readCmd, sb, "µmol/L");
+                        AskForDetectionLimit(@"Glutamate", @"Normal", readCmd, sb, "µmol/L");
                         sb.Append("\n");
                         break;
                 }
@@ -533,14 +533,14 @@ namespace MILEDEX.DatabaseAdminCe
             using (SqlCeCommand readCmd = this.mainConnection.CreateCommand())
             {
                 sb.Append("Normal linearity interval:\n");
-                AskForDetectionLimit(PRODUCTION_TEST_MAJOR_Glucose, XYZPositionName_Normal, readCmd, sb, "mmol/L");
-                AskForDetectionLimit(@"Lactate", XYZPositionName_Normal, readCmd, sb, "mmol/L");
-                AskForDetectionLimit(@"Pyruvate", XYZPositionName_Normal, readCmd, sb, "µmol/L");
-                AskForDetectionLimit(@"Glycerol", XYZPositionName_Normal, readCmd, sb, "µmol/L");
-                AskForDetectionLimit(@"Glutamate", XYZPositionName_Normal, readCmd, sb, "µmol/L");
+                AskForDetectionLimit(@"Glucose", @"Normal", readCmd, sb, "mmol/L");
+                AskForDetectionLimit(@"Lactate", @"Normal", readCmd, sb, "mmol/L");
+                AskForDetectionLimit(@"Pyruvate", @"Normal", readCmd, sb, "µmol/L");
+                AskForDetectionLimit(@"Glycerol", @"Normal", readCmd, sb, "µmol/L");
+                AskForDetectionLimit(@"Glutamate", @"Normal", readCmd, sb, "µmol/L");
                 sb.Append("\n");
                 sb.Append("Low linearity interval:\n");
-                AskForDetectionLimit(PRODUCTION_TEST_MAJOR_Glucose, @"PreClinical", readCmd, sb, "mmol/L");
+                AskForDetectionLimit(@"Glucose", @"PreClinical", readCmd, sb, "mmol/L");
                 AskForDetectionLimit(@"Lactate", @"PreClinical", readCmd, sb, "mmol/L");
                 AskForDetectionLimit(@"Pyruvate", @"PreClinical", readCmd, sb, "µmol/L");
                 AskForDetectionLimit(@"Glycerol", @"PreClinical", readCmd, sb, "µmol/L");
@@ -627,7 +627,7 @@ namespace MILEDEX.DatabaseAdminCe
             switch (calibratorType)
             {
                 case (uint)CalibratorType.One:                    
-                    UpdateCalibratorConcentration(PRODUCTION_TEST_MAJOR_Glucose, CALIBRATOR_GLUCOSE_CONCENTRATION);
+                    UpdateCalibratorConcentration(@"Glucose", CALIBRATOR_GLUCOSE_CONCENTRATION);
                     UpdateCalibratorConcentration(@"Lactate", CALIBRATOR_LACTATE_CONCENTRATION);
                     UpdateCalibratorConcentration(@"Pyruvate", CALIBRATOR_PYRUVATE_CONCENTRATION);
                     // Glycerol is stored as 475 and the others as small decimals, which fits with
@@ -638,7 +638,7 @@ namespace MILEDEX.DatabaseAdminCe
                     break;
                 
                 case (uint)CalibratorType.Two:
-                    UpdateCalibratorConcentration(PRODUCTION_TEST_MAJOR_Glucose, CALIBRATOR2_GLUCOSE_CONCENTRATION);
+                    UpdateCalibratorConcentration(@"Glucose", CALIBRATOR2_GLUCOSE_CONCENTRATION);
                     UpdateCalibratorConcentration(@"Lactate", CALIBRATOR2_LACTATE_CONCENTRATION);
                     UpdateCalibratorConcentration(@"Pyruvate", CALIBRATOR2_PYRUVATE_CONCENTRATION);
                     UpdateCalibratorConcentration(@"Glycerol", CALIBRATOR2_GLYCEROL_CONCENTRATION);

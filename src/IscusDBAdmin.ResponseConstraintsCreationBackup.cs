@@ -39,10 +39,10 @@ namespace MILEDEX.DatabaseAdminCe
                 case "AutoControlHigh":
                     switch (AnalyteCode)
                     {
-                        case PRODUCTION_TEST_MAJOR_Glucose:
+                        case "Glucose":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Glucose_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Glucose_PreClinical;
@@ -51,7 +51,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Lactate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Lactate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Lactate_PreClinical;
@@ -60,7 +60,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Pyruvate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Pyruvate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Pyruvate_PreClinical;
@@ -69,7 +69,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glycerol":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Glycerol_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Glycerol_PreClinical;
@@ -80,7 +80,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glutamate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Glutamate_Normal;
                             }
                             break;
@@ -89,7 +89,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Urea":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_High_Urea_Normal;
                             }
                             break;
@@ -99,10 +99,10 @@ namespace MILEDEX.DatabaseAdminCe
                 case "AutoControlMedium":
                     switch (AnalyteCode)
                     {
-                        case PRODUCTION_TEST_MAJOR_Glucose:
+                        case "Glucose":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Glucose_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Glucose_PreClinical;
@@ -111,7 +111,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Lactate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Lactate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Lactate_PreClinical;
@@ -120,7 +120,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Pyruvate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Pyruvate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Pyruvate_PreClinical;
@@ -129,7 +129,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glycerol":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Glycerol_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Glycerol_PreClinical;
@@ -138,14 +138,14 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glutamate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Glutamate_Normal;
                             }
                             break;
                         case "Urea":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Medium_Urea_Normal;
                             }
                             break;
@@ -155,10 +155,10 @@ namespace MILEDEX.DatabaseAdminCe
                 case "AutoControlLow":
                     switch (AnalyteCode)
                     {
-                        case PRODUCTION_TEST_MAJOR_Glucose:
+                        case "Glucose":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Glucose_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Glucose_PreClinical;
@@ -167,7 +167,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Lactate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Lactate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Lactate_PreClinical;
@@ -176,7 +176,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Pyruvate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Pyruvate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Pyruvate_PreClinical;
@@ -185,7 +185,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glycerol":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Glycerol_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Glycerol_PreClinical;
@@ -194,14 +194,14 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glutamate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Glutamate_Normal;
                             }
                             break;
                         case "Urea":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MIN_AutoControl_Low_Urea_Normal;
                             }
                             break;
@@ -229,10 +229,10 @@ namespace MILEDEX.DatabaseAdminCe
                 case "AutoControlHigh":
                     switch (AnalyteCode)
                     {
-                        case PRODUCTION_TEST_MAJOR_Glucose:
+                        case "Glucose":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Glucose_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Glucose_PreClinical;
@@ -241,7 +241,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Lactate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Lactate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Lactate_PreClinical;
@@ -250,7 +250,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Pyruvate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Pyruvate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Pyruvate_PreClinical;
@@ -259,7 +259,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glycerol":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Glycerol_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Glycerol_PreClinical;
@@ -270,14 +270,14 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glutamate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Glutamate_Normal;
                             }
                             break;
                         case "Urea":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_High_Urea_Normal;
                             }
                             break;
@@ -287,10 +287,10 @@ namespace MILEDEX.DatabaseAdminCe
                 case "AutoControlMedium":
                     switch (AnalyteCode)
                     {
-                        case PRODUCTION_TEST_MAJOR_Glucose:
+                        case "Glucose":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Glucose_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Glucose_PreClinical;
@@ -299,7 +299,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Lactate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Lactate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Lactate_PreClinical;
@@ -308,7 +308,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Pyruvate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Pyruvate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Pyruvate_PreClinical;
@@ -317,7 +317,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glycerol":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Glycerol_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Glycerol_PreClinical;
@@ -326,14 +326,14 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glutamate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Glutamate_Normal;
                             }
                             break;
                         case "Urea":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Medium_Urea_Normal;
                             }
                             break;
@@ -343,10 +343,10 @@ namespace MILEDEX.DatabaseAdminCe
                 case "AutoControlLow":
                     switch (AnalyteCode)
                     {
-                        case PRODUCTION_TEST_MAJOR_Glucose:
+                        case "Glucose":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Glucose_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Glucose_PreClinical;
@@ -355,7 +355,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Lactate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Lactate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Lactate_PreClinical;
@@ -364,7 +364,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Pyruvate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Pyruvate_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Pyruvate_PreClinical;
@@ -373,7 +373,7 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glycerol":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Glycerol_Normal;
                                 case "PreClinical":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Glycerol_PreClinical;
@@ -382,14 +382,14 @@ namespace MILEDEX.DatabaseAdminCe
                         case "Glutamate":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Glutamate_Normal;
                             }
                             break;
                         case "Urea":
                             switch (LinearityInterval)
                             {
-                                case XYZPositionName_Normal:
+                                case "Normal":
                                     return RESPONSE_LIMIT_MAX_AutoControl_Low_Urea_Normal;
                             }
                             break;

@@ -27,34 +27,34 @@ namespace MILEDEX.DatabaseAdminCe
             {
                 case (uint)CalibratorType.One:
                     {
-                        UpdateCalibratorConstraints( "GlucoseReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glucose_Normal, RESPONSE_LIMIT_MIN_Glucose_Normal );
+                        UpdateCalibratorConstraints( "GlucoseReagent", "Normal", RESPONSE_LIMIT_MAX_Glucose_Normal, RESPONSE_LIMIT_MIN_Glucose_Normal );
                         UpdateCalibratorConstraints( "GlucoseReagent", "PreClinical", RESPONSE_LIMIT_MAX_Glucose_PreClinical, RESPONSE_LIMIT_MIN_Glucose_PreClinical );
-                        UpdateCalibratorConstraints( "LactateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Lactate_Normal, RESPONSE_LIMIT_MIN_Lactate_Normal );
+                        UpdateCalibratorConstraints( "LactateReagent", "Normal", RESPONSE_LIMIT_MAX_Lactate_Normal, RESPONSE_LIMIT_MIN_Lactate_Normal );
                         UpdateCalibratorConstraints( "LactateReagent", "PreClinical", RESPONSE_LIMIT_MAX_Lactate_PreClinical, RESPONSE_LIMIT_MIN_Lactate_PreClinical );
                         // This value must stay equal to the PreClinical lower bound on the next
                         // line, or the two pyruvate ranges for calibrator one stop meeting.
-                        UpdateCalibratorConstraints( "PyruvateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Pyruvate_Normal, RESPONSE_LIMIT_MIN_Pyruvate_Normal );
+                        UpdateCalibratorConstraints( "PyruvateReagent", "Normal", RESPONSE_LIMIT_MAX_Pyruvate_Normal, RESPONSE_LIMIT_MIN_Pyruvate_Normal );
                         UpdateCalibratorConstraints( "PyruvateReagent", "PreClinical", RESPONSE_LIMIT_MAX_Pyruvate_PreClinical, RESPONSE_LIMIT_MIN_Pyruvate_PreClinical );
-                        UpdateCalibratorConstraints( "GlycerolReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glycerol_Normal, RESPONSE_LIMIT_MIN_Glycerol_Normal );
+                        UpdateCalibratorConstraints( "GlycerolReagent", "Normal", RESPONSE_LIMIT_MAX_Glycerol_Normal, RESPONSE_LIMIT_MIN_Glycerol_Normal );
                         UpdateCalibratorConstraints( "GlycerolReagent", "PreClinical", RESPONSE_LIMIT_MAX_Glycerol_PreClinical, RESPONSE_LIMIT_MIN_Glycerol_PreClinical );
-                        UpdateCalibratorConstraints( "GlutamateReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Glutamate_Normal, RESPONSE_LIMIT_MIN_Glutamate_Normal );
-                        UpdateCalibratorConstraints( "UreaReagent", XYZPositionName_Normal, RESPONSE_LIMIT_MAX_Urea_Normal, RESPONSE_LIMIT_MIN_Urea_Normal );
+                        UpdateCalibratorConstraints( "GlutamateReagent", "Normal", RESPONSE_LIMIT_MAX_Glutamate_Normal, RESPONSE_LIMIT_MIN_Glutamate_Normal );
+                        UpdateCalibratorConstraints( "UreaReagent", "Normal", RESPONSE_LIMIT_MAX_Urea_Normal, RESPONSE_LIMIT_MIN_Urea_Normal );
                     }
                     break;
                 case (uint)CalibratorType.Two:
                     {
-                        UpdateCalibratorConstraints( "GlucoseReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Glucose_Normal, RESPONSE2_LIMIT_MIN_Glucose_Normal );
+                        UpdateCalibratorConstraints( "GlucoseReagent", "Normal", RESPONSE2_LIMIT_MAX_Glucose_Normal, RESPONSE2_LIMIT_MIN_Glucose_Normal );
                         UpdateCalibratorConstraints( "GlucoseReagent", "PreClinical", RESPONSE2_LIMIT_MAX_Glucose_PreClinical, RESPONSE2_LIMIT_MIN_Glucose_PreClinical );
-                        UpdateCalibratorConstraints( "LactateReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Lactate_Normal, RESPONSE2_LIMIT_MIN_Lactate_Normal );
+                        UpdateCalibratorConstraints( "LactateReagent", "Normal", RESPONSE2_LIMIT_MAX_Lactate_Normal, RESPONSE2_LIMIT_MIN_Lactate_Normal );
                         UpdateCalibratorConstraints( "LactateReagent", "PreClinical", RESPONSE2_LIMIT_MAX_Lactate_PreClinical, RESPONSE2_LIMIT_MIN_Lactate_PreClinical );
                         // This value must stay equal to the PreClinical lower bound on the next
                         // line, or the two pyruvate ranges for calibrator two stop meeting.
-                        UpdateCalibratorConstraints( "PyruvateReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Pyruvate_Normal, RESPONSE2_LIMIT_MIN_Pyruvate_Normal );
+                        UpdateCalibratorConstraints( "PyruvateReagent", "Normal", RESPONSE2_LIMIT_MAX_Pyruvate_Normal, RESPONSE2_LIMIT_MIN_Pyruvate_Normal );
                         UpdateCalibratorConstraints( "PyruvateReagent", "PreClinical", RESPONSE2_LIMIT_MAX_Pyruvate_PreClinical, RESPONSE2_LIMIT_MIN_Pyruvate_PreClinical );
-                        UpdateCalibratorConstraints( "GlycerolReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Glycerol_Normal, RESPONSE2_LIMIT_MIN_Glycerol_Normal );
+                        UpdateCalibratorConstraints( "GlycerolReagent", "Normal", RESPONSE2_LIMIT_MAX_Glycerol_Normal, RESPONSE2_LIMIT_MIN_Glycerol_Normal );
                         UpdateCalibratorConstraints( "GlycerolReagent", "PreClinical", RESPONSE2_LIMIT_MAX_Glycerol_PreClinical, RESPONSE2_LIMIT_MIN_Glycerol_PreClinical );
-                        UpdateCalibratorConstraints( "GlutamateReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Glutamate_Normal, RESPONSE2_LIMIT_MIN_Glutamate_Normal );
-                        UpdateCalibratorConstraints( "UreaReagent", XYZPositionName_Normal, RESPONSE2_LIMIT_MAX_Urea_Normal, RESPONSE2_LIMIT_MIN_Urea_Normal );
+                        UpdateCalibratorConstraints( "GlutamateReagent", "Normal", RESPONSE2_LIMIT_MAX_Glutamate_Normal, RESPONSE2_LIMIT_MIN_Glutamate_Normal );
+                        UpdateCalibratorConstraints( "UreaReagent", "Normal", RESPONSE2_LIMIT_MAX_Urea_Normal, RESPONSE2_LIMIT_MIN_Urea_Normal );
                     }
                     break;
                 default:
@@ -443,14 +443,14 @@ namespace MILEDEX.DatabaseAdminCe
             StringBuilder sb = new StringBuilder();
             SqlCeCommand readCmd = mainConnection.CreateCommand();
             sb.Append( "Normal linearity interval:\n" );
-            AskForReagent( PRODUCTION_TEST_MAJOR_Glucose, XYZPositionName_Normal, readCmd, sb);
-            AskForReagent( "Lactate", XYZPositionName_Normal, readCmd, sb );
-            AskForReagent( "Pyruvate", XYZPositionName_Normal, readCmd, sb );
-            AskForReagent( "Glycerol", XYZPositionName_Normal, readCmd, sb );
-            AskForReagent( "Glutamate", XYZPositionName_Normal, readCmd, sb );
+            AskForReagent( "Glucose", "Normal", readCmd, sb);
+            AskForReagent( "Lactate", "Normal", readCmd, sb );
+            AskForReagent( "Pyruvate", "Normal", readCmd, sb );
+            AskForReagent( "Glycerol", "Normal", readCmd, sb );
+            AskForReagent( "Glutamate", "Normal", readCmd, sb );
             sb.Append( "\n" );
             sb.Append( "Low linearity interval:\n" );
-            AskForReagent( PRODUCTION_TEST_MAJOR_Glucose, "PreClinical", readCmd, sb );
+            AskForReagent( "Glucose", "PreClinical", readCmd, sb );
             AskForReagent( "Lactate", "PreClinical", readCmd, sb );
             AskForReagent( "Pyruvate", "PreClinical", readCmd, sb );
             AskForReagent( "Glycerol", "PreClinical", readCmd, sb );
@@ -470,38 +470,38 @@ namespace MILEDEX.DatabaseAdminCe
             SqlCeCommand readCmd = mainConnection.CreateCommand();
             switch( linearityIntervalOrAnalyte )
             {
-                case "NRM":// XYZPositionName_Normal
+                case "NRM":// Normal
                     sb.Append( "Normal linearity interval:\n" );
-                    AskForReagent( PRODUCTION_TEST_MAJOR_Glucose, XYZPositionName_Normal, readCmd, sb );
-                    AskForReagent( "Lactate", XYZPositionName_Normal, readCmd, sb );
-                    AskForReagent( "Pyruvate", XYZPositionName_Normal, readCmd, sb );
-                    AskForReagent( "Glycerol", XYZPositionName_Normal, readCmd, sb );
-                    AskForReagent( "Glutamate", XYZPositionName_Normal, readCmd, sb );
+                    AskForReagent( "Glucose", "Normal", readCmd, sb );
+                    AskForReagent( "Lactate", "Normal", readCmd, sb );
+                    AskForReagent( "Pyruvate", "Normal", readCmd, sb );
+                    AskForReagent( "Glycerol", "Normal", readCmd, sb );
+                    AskForReagent( "Glutamate", "Normal", readCmd, sb );
                     sb.Append( "\n" );
                     break;
                 case "PRE":// PreClinical
                     sb.Append( "Low linearity interval:\n" );
-                    AskForReagent( PRODUCTION_TEST_MAJOR_Glucose, "PreClinical", readCmd, sb );
+                    AskForReagent( "Glucose", "PreClinical", readCmd, sb );
                     AskForReagent( "Lactate", "PreClinical", readCmd, sb );
                     AskForReagent( "Pyruvate", "PreClinical", readCmd, sb );
                     AskForReagent( "Glycerol", "PreClinical", readCmd, sb );
                     sb.Append( "\n" );
                     break;
 
-                case "GLU":// PRODUCTION_TEST_MAJOR_Glucose
+                case "GLU":// Glucose
 
                     sb.Append( "Normal linearity interval:\n" );
-                    AskForReagent( PRODUCTION_TEST_MAJOR_Glucose, XYZPositionName_Normal, readCmd, sb );
+                    AskForReagent( "Glucose", "Normal", readCmd, sb );
                     sb.Append( "\n" );
                     sb.Append( "Low linearity interval:\n" );
-                    AskForReagent( PRODUCTION_TEST_MAJOR_Glucose, "PreClinical", readCmd, sb );
+                    AskForReagent( "Glucose", "PreClinical", readCmd, sb );
                     sb.Append( "\n" );
                     break;
 
                 case "LAC":// Lactate
 
                     sb.Append( "Normal linearity interval:\n" );
-                    AskForReagent( "Lactate", XYZPositionName_Normal, readCmd, sb );
+                    AskForReagent( "Lactate", "Normal", readCmd, sb );
                     sb.Append( "\n" );
                     sb.Append( "Low linearity interval:\n" );
                     AskForReagent( "Lactate", "PreClinical", readCmd, sb );
@@ -510,7 +510,7 @@ namespace MILEDEX.DatabaseAdminCe
 
                 case "PYR":// Pyruvate
                     sb.Append( "Normal linearity interval:\n" );
-                    AskForReagent( "Pyruvate", XYZPositionName_Normal, readCmd, sb );
+                    AskForReagent( "Pyruvate", "Normal", readCmd, sb );
                     sb.Append( "\n" );
                     sb.Append( "Low linearity interval:\n" );
                     AskForReagent( "Pyruvate", "PreClinical", readCmd, sb );
@@ -519,7 +519,7 @@ namespace MILEDEX.DatabaseAdminCe
 
                 case "GLY":// Glycerol
                     sb.Append( "Normal linearity interval:\n" );
-                    AskForReagent( "Glycerol", XYZPositionName_Normal, readCmd, sb );
+                    AskForReagent( "Glycerol", "Normal", readCmd, sb );
                     sb.Append( "\n" );
                     sb.Append( "Low linearity interval:\n" );
                     AskForReagent( "Glycerol", "PreClinical", readCmd, sb );
@@ -527,7 +527,7 @@ namespace MILEDEX.DatabaseAdminCe
                     break;
                 case "GLT":// Glutamate
                     sb.Append( "Normal linearity interval:\n" );
-                    AskForReagent( "Glutamate", XYZPositionName_Normal, readCmd, sb );
+                    AskForReagent( "Glutamate", "Normal", readCmd, sb );
                     sb.Append( "\n" );
                     break;
                 default:
@@ -631,7 +631,7 @@ namespace MILEDEX.DatabaseAdminCe
                         CalibratorResponseConstraint_ResponseLimitMax,
                         string.Format( "'{0}'", "Calibrator1" ),
                         string.Format( "'{0}'", "LactateReagent" ),
-                        string.Format( "'{0}'", XYZPositionName_Normal ) );
+                        string.Format( "'{0}'", "Normal" ) );
                     mycommand.Parameters.Add( "pCapacity", SqlDbType.Float ).Value = upperLimit;
                     mycommand.Prepare();
                     mycommand.ExecuteNonQuery();
