@@ -5,7 +5,7 @@ using Xunit;
 namespace MILEDEX.DatabaseAdminCe.Tests
 {
     /// <summary>
-    /// Job 14: clean-up of old data, with data either side of the time limit.
+    /// Clean-up of old data, with data either side of the time limit.
     /// </summary>
     public class CleanUpTests : Device
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace MILEDEX.DatabaseAdminCe.Tests
 {
     /// <summary>
-    /// Jobs 9-13: calibrator and reagent definitions, racks and bottles, machine settings and
+    /// Calibrator and reagent definitions, racks and bottles, machine settings and
     /// positions, production tests.
     /// </summary>
     public class DefinitionsTests : Device

@@ -7,7 +7,7 @@ using Xunit;
 namespace MILEDEX.DatabaseAdminCe.Tests
 {
     /// <summary>
-    /// Jobs 4-8: patients and admissions, events, recordings and measurements, calibrations,
+    /// Patients and admissions, events, recordings and measurements, calibrations,
     /// control samples.
     /// </summary>
     public class PatientDataTests : Device

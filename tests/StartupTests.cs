@@ -8,7 +8,7 @@ using Xunit;
 namespace MILEDEX.DatabaseAdminCe.Tests
 {
     /// <summary>
-    /// Jobs 1-3: start-up and the database file, backup handling, the shared connection.
+    /// Start-up and the database file, backup handling, the shared connection.
     /// </summary>
     public class StartupTests : Device
     {

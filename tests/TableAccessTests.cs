@@ -13,7 +13,7 @@ using Xunit;
 namespace MILEDEX.DatabaseAdminCe.Tests
 {
     /// <summary>
-    /// Jobs 15-16: generic table access and sending the database as XML.
+    /// Generic table access and sending the database as XML.
     /// </summary>
     public class TableAccessTests : Device
     {
