@@ -172,7 +172,7 @@ namespace MILEDEX.DatabaseAdminCe
             {
                 // Recordings are deleted first because the database constraint keeps an admission
                 // alive while any recording refers to it.
-                int retVal = DeleteUnusedRecordings(); // delete recordings that the DB contstraint won't allow us to
+                DeleteUnusedRecordings(); // delete recordings that the DB contstraint won't allow us to
 
                 GC.Collect();
                 //Events holding reference to Admissions are deleted as well
@@ -189,8 +189,7 @@ namespace MILEDEX.DatabaseAdminCe
                             TABLENAME_Events, "Admission", "ID",
                             "Recording", "Admission", Admission_AdmissionEndDate_nullable);
                     command.Prepare();
-                    retVal = command.ExecuteNonQuery();
-                    return retVal;
+                    return command.ExecuteNonQuery();
                 }
                 finally
                 {
@@ -561,8 +560,7 @@ namespace MILEDEX.DatabaseAdminCe
                     // per call.
                     for (; (counter < maxDeleteCount) && (reader.Read()); counter++)
                     {
-                        int id = reader.GetInt32(0);
-                        mdMeasurementsWithdeletedPoints.Add(id);
+                        mdMeasurementsWithdeletedPoints.Add(reader.GetInt32(0));
                     }
                     reader.Close();
                 }
