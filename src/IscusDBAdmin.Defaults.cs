@@ -82,7 +82,7 @@ namespace MILEDEX.DatabaseAdminCe
                 // branch.
                 if (hwVersion == ISCUSHardwareVersion.Iscus_Classic)
                 {
-                    // These are unsigned literals written as SqlDbType.Int. The values shown all
+                    // These are unsigned constants written as SqlDbType.Int. Their values all
                     // fit in the signed range.
                     UpdateMachine("no serial assigned", Machine_Speed_X, SqlDbType.Int, DEFAULT_X_SPEED_ISCUS);
                     UpdateMachine("no serial assigned", Machine_Ramp_X, SqlDbType.Int, DEFAULT_X_RAMP_ISCUS);
